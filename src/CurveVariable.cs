@@ -692,7 +692,7 @@ public abstract class CurveVariable : MarshalByRefObject,
 
     object ISupportsConnectionInternal.Connection
     {
-        get => (this.VariableManager?.GetVariableInfo() as ControlDesk.VariableAccessManager.IVariablePathSerialization)?.ConnectionAutomationObject;
+        get => (this.VariableManager?.GetVariableInfo() as IVariablePathSerialization)?.ConnectionAutomationObject;
         // Setting a connection from automation is the same as assigning the main variable.
         set
         {

@@ -4,6 +4,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
     using System.Drawing;
     using System.Runtime.InteropServices;
     using System.Runtime.Serialization;
+    using torneTec.Common.VariableAccessLib;
     using torneTec.Visualization.Automation;
     using torneTec.Visualization.Instruments.XYPlotter.Properties;
     using torneTec.Visualization.Navigator;
@@ -103,6 +104,14 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         protected override NavigatorInfoBase CreateNavigatorInfo()
         {
             return new XVariableNavigatorInfo(this);
+        }
+
+        /// <summary>
+        /// Source mode plots the stored values as they are; the other modes convert them with the variable's conversion.
+        /// </summary>
+        internal override void UpdateConversionModeParameters()
+        {
+            this.Curve.ValueStoreAdapter?.CalculateConvertedValueFunctionX = this.VariableManager.ValueConversionMode == ValueConversionMode.SourceMode ? null : this.VariableManager.ConvertValues;
         }
 
         /// <summary>

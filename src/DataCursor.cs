@@ -13,6 +13,7 @@ using torneTec.Visualization.Automation;
 using torneTec.Visualization.Automation.Internal;
 using torneTec.Visualization.Extensibility;
 using torneTec.Visualization.Instruments.XChart;
+using torneTec.Visualization.Instruments.XYPlotter.Properties;
 using torneTec.Visualization.PropertyGrid;
 
 /// <summary>
@@ -611,13 +612,13 @@ public class DataCursor : MarshalByRefObject, IViXYPlotterCursor, ISerializable,
     /// <returns></returns>
     private DataFieldPosition ConvertChartDataFieldPositionToXYPlotterFieldPosition(DataCursorInfoType infoType)
     {
-        // Every chart info type except Stacked reads back as StackedUp.
-        DataFieldPosition fieldPosition = DataFieldPosition.StackedUp;
+        // Every chart info type except Stacked reads back as FollowCursor.
+        DataFieldPosition fieldPosition = DataFieldPosition.FollowCursor;
 
         switch (infoType)
         {
             case DataCursorInfoType.Stacked:
-                fieldPosition = DataFieldPosition.Stacked;
+                fieldPosition = DataFieldPosition.FixPosition;
                 break;
         }
 
@@ -626,13 +627,13 @@ public class DataCursor : MarshalByRefObject, IViXYPlotterCursor, ISerializable,
 
     private DataCursorInfoType ConvertXYPlotterDataFieldPositionToChartDataFieldPosition(DataFieldPosition dataFieldPosition)
     {
-        // Every position except Stacked maps to SignalWise, so StackedUp and SignalWise round-trip
+        // Every position except FixPosition maps to SignalWise, so FollowCursor and SignalWise round-trip
         // as a pair.
         DataCursorInfoType fieldPositionType = DataCursorInfoType.SignalWise;
 
         switch (dataFieldPosition)
         {
-            case DataFieldPosition.Stacked:
+            case DataFieldPosition.FixPosition:
                 fieldPositionType = DataCursorInfoType.Stacked;
                 break;
         }

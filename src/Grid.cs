@@ -15,6 +15,7 @@ using torneTec.Visualization.Automation.Internal;
 using torneTec.Visualization.Extensibility;
 using torneTec.Visualization.Instruments.XChart;
 using torneTec.Visualization.Layouter;
+using torneTec.Visualization.Instruments.XYPlotter.Properties;
 using torneTec.Visualization.PropertyGrid;
 
 /// <summary>

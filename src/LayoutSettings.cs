@@ -186,12 +186,12 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                         {
                             curveSymbolMode = value;
 
-                            // Diagram hides the symbol text and Legend shows it. A defined member
+                            // IconsOnly hides the symbol text and Legend shows it. A defined member
                             // outside these two would be stored and reported without touching the
                             // chart.
                             switch (curveSymbolMode)
                             {
-                                case CurveSymbolMode.Diagram:
+                                case CurveSymbolMode.IconsOnly:
                                     xyplot.SymbolView.ShowText = false;
                                     break;
                                 case CurveSymbolMode.Legend:
@@ -228,7 +228,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                     if (curveSymbolsVisible != value)
                     {
                         curveSymbolsVisible = value;
-                        // Only visibility is set here. The Diagram or Legend choice is kept
+                        // Only visibility is set here. The IconsOnly or Legend choice is kept
                         // separately in CurveSymbolMode.
                         xyplot.SymbolView.Visible = value;
                         OnPropertyChanged("CurveSymbolsVisible");
@@ -320,20 +320,20 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         {
             get
             {
-                // Any mode other than Diagram maps to Legend, including modes that this mapping
+                // Any mode other than IconsOnly maps to Legend, including modes that this mapping
                 // does not name.
-                if (CurveSymbolMode != CurveSymbolMode.Diagram)
+                if (CurveSymbolMode != CurveSymbolMode.IconsOnly)
                     return XYPlotterCurveSymbolPosition.Legend;
 
                 return XYPlotterCurveSymbolPosition.Chart;
             }
             set
             {
-                // Undefined positions are ignored. Chart maps to Diagram and every other defined
+                // Undefined positions are ignored. Chart maps to IconsOnly and every other defined
                 // position maps to Legend.
                 if (Enum.IsDefined(typeof(XYPlotterCurveSymbolPosition), value))
                 {
-                    this.CurveSymbolMode = value == XYPlotterCurveSymbolPosition.Chart ? CurveSymbolMode.Diagram : CurveSymbolMode.Legend;
+                    this.CurveSymbolMode = value == XYPlotterCurveSymbolPosition.Chart ? CurveSymbolMode.IconsOnly : CurveSymbolMode.Legend;
                 }
             }
         }

@@ -881,7 +881,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
 				double xyaxisRatio = xyplot.XAxis.ChartAxis.AxisRange / xyplot.YAxis.ChartAxis.AxisRange;
                 // The search writes the snapped axis position back through the ref arguments, and
                 // the pixel position is recomputed from it below.
-                long index = at.ValueStoreAdapter.FindNearestDataPoint(ref xAxisPos, ref yAxisPos, xyaxisRatio, ref xyaxisRatioFactor);
+                long index = at.ValueStoreAdapter.FindNearestDataPoint(ref xAxisPos, ref yAxisPos, xyaxisRatio, out _);
 
                 double timeValue = at.ValueStoreAdapter.GetTimeValue(index);
                 

@@ -155,7 +155,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter {
 		/// <summary>
 		/// Check if ValueStore has changed (by magic number).
 		/// </summary>
-		/// <returns>ValueChangedState None, Changed or RedefinedBuffer</returns>
+		/// <returns>ValueChangedState None, AppendPoints or FullUpdate</returns>
 		public ValueChangedState CheckBufferState() {
 			ValueChangedState retVal = ValueChangedState.None;
 			if ((valueStoreX != null) && (valueStoreY != null)) {
@@ -163,10 +163,10 @@ namespace torneTec.Visualization.Instruments.XYPlotter {
 				UInt32 newMagicNumber = (UInt32)MagicNumber;
 				if (newMagicNumber != previousMagicNumber) {
 					// A change in the upper 16 bits means the buffer was redefined; a change only
-					// in the lower 16 bits is reported as Changed. For example, a move from
-					// 0x00120005 to 0x00120006 gives Changed, while a move from 0x00120005 to
-					// 0x00130005 gives RedefinedBuffer.
-					retVal = ((newMagicNumber & 0xffff0000) != (previousMagicNumber & 0xffff0000)) ? ValueChangedState.RedefinedBuffer : ValueChangedState.Changed;
+					// in the lower 16 bits is reported as AppendPoints. For example, a move from
+					// 0x00120005 to 0x00120006 gives AppendPoints, while a move from 0x00120005 to
+					// 0x00130005 gives FullUpdate.
+					retVal = ((newMagicNumber & 0xffff0000) != (previousMagicNumber & 0xffff0000)) ? ValueChangedState.FullUpdate : ValueChangedState.AppendPoints;
 				}
 				// The stored number is updated on every call, so each change is reported only
 				// once, on the first call that sees it.

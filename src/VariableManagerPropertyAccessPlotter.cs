@@ -1,3 +1,4 @@
+using torneTec.Visualization.Instruments.XYPlotter.Properties;
 using torneTec.Visualization.PropertyGrid;
 
 namespace torneTec.Visualization.Instruments.XYPlotter

@@ -8,11 +8,9 @@ using torneTec.Visualization.Navigator;
 using torneTec.Visualization.Searching;
 using torneTec.Visualization.Instruments.Navigator.Commands;
 using torneTec.Visualization.Instruments.XChart;
-using torneTec.Visualization.Instruments.XYPlotter.Xml;
 using torneTec.Visualization.Layouter;
 using torneTec.Visualization;
 using torneTec.Visualization.Xml;
-using VsInfo = torneTec.Visualization.Instruments.XYPlotter.Xml.CurveVariableXVsInfoV30;
 
 namespace torneTec.Visualization.Instruments.XYPlotter {
     /// <summary>

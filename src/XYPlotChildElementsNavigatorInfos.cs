@@ -37,11 +37,11 @@ namespace torneTec.Visualization.Instruments.XYPlotter {
 				if (plot != null) {
 					if (index == 0) {
 						if (plot.XAxis != null) {
-							result = plot.XAxis.NavigatorInfo;
+							result = ((INavigatorInfoAccess)plot.XAxis).NavigatorInfo;
 						}
 					} else if (index == 1) {
 						if (plot.YAxis != null) {
-							result = plot.YAxis.NavigatorInfo;
+							result = ((INavigatorInfoAccess)plot.YAxis).NavigatorInfo;
 						}
 					} else {
 						result = curvesNavigatorInfo;

@@ -12,8 +12,12 @@ namespace torneTec.Visualization.Instruments.XYPlotter
     /// The key used to retrieve the localized category name from the specified resources.
     /// </param>
     [AttributeUsage(AttributeTargets.Property)]
-    public sealed class XYPlotterCategoryAttribute(string resourceKey) : LocalizableCategoryAttribute(resourceKey, "torneTec.Visualization.Instruments.XYPlotter.Properties.Resources", nameof(XYPlotter))
+    public sealed class XYPlotterCategoryAttribute : LocalizableCategoryAttribute
     {
+        public XYPlotterCategoryAttribute(string resourceKey) : base(resourceKey, "torneTec.Visualization.Instruments.XYPlotter.Properties.Resources", nameof(XYPlotter))
+        {
+        }
+
         /// <summary>
         /// Initializes a new instance of the <see cref="XYPlotterCategoryAttribute"/> class with a resource key and a sort order.
         /// </summary>

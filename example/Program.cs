@@ -1,0 +1,80 @@
+// The start: does the visualization host's part for one XY plotter instrument and nothing more.
+// Usage: XYPlotterExample DATA.csv [X Y]...   (CSV: header line, first column "time" in seconds)
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using torneTec.Common.VariableAccessLib;
+using torneTec.Common.Visualization;
+using torneTec.Visualization;
+using torneTec.Visualization.Instruments.XYPlotter;
+
+static class Program
+{
+    [STAThread]
+    static int Main(string[] args)
+    {
+        if (args.Length < 1)
+        {
+            Console.Error.WriteLine("usage: XYPlotterExample DATA.csv [X Y]...");
+            return 1;
+        }
+        string[] lines = File.ReadAllLines(args[0]).Where(l => l.Trim().Length > 0).ToArray();
+        string[] header = lines[0].Split(',').Select(s => s.Trim()).ToArray();
+        var pairs = new List<string[]>();
+        for (int i = 1; i + 1 < args.Length; i += 2)
+        {
+            pairs.Add(new[] { args[i], args[i + 1] });
+        }
+        if (pairs.Count == 0 && header.Length >= 3)
+        {
+            pairs.Add(new[] { header[1], header[2] });
+        }
+
+        Application.EnableVisualStyles();
+        var form = new Form { Text = "XY Plotter - " + Path.GetFileName(args[0]), ClientSize = new Size(640, 520) };
+        var container = new InstrumentContainer { Dock = DockStyle.Fill };
+        form.Controls.Add(container);
+
+        // The CSV's columns become the variables of the measurement.
+        var accessManager = (VariableAccessManager)ServiceProvider.Instance.GetService<IVaVariableAccessManager>();
+        VariableInfo[] variables = header.Skip(1).Select(name => accessManager.AddVariable(name)).ToArray();
+
+        var instrument = new XYPlotterInstrument();
+        container.AddInstrument(instrument, new Rectangle(0, 0, 600, 480));
+
+        // Each X/Y pair is connected through the instrument's own connection object, as the host does.
+        var infos = (IVaVariableInfos)accessManager.CreateInstance(typeof(IVaVariableInfos).GUID);
+        foreach (string[] pair in pairs)
+        {
+            VariableInfo[] found = pair.Select(name => variables.FirstOrDefault(v => v.Name == name)).ToArray();
+            string missing = string.Join(", ", pair.Where((name, i) => found[i] == null));
+            if (missing.Length > 0)
+            {
+                Console.Error.WriteLine($"{args[0]} has no column {missing}: curve {pair[0]}/{pair[1]} left out");
+                continue;
+            }
+            infos.Add(found[0]);
+            infos.Add(found[1]);
+        }
+        instrument.ConnectionObjectInternal.ConnectWithVariables(infos);
+
+        // One measurement: every CSV row goes into the value stores in one data transmission.
+        var toolState = (InstrumentToolState)ServiceProvider.Instance.GetService<IInstrumentToolState>();
+        toolState.StartMeasurement();
+        accessManager.BeginTransmission();
+        foreach (string line in lines.Skip(1))
+        {
+            double[] cells = line.Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+            accessManager.WriteRow(cells[0], cells.Skip(1).ToArray());
+        }
+        accessManager.EndTransmission();
+        toolState.StopMeasurement();
+
+        Application.Run(form);
+        return 0;
+    }
+}

@@ -1,0 +1,241 @@
+// Stand-in for the host's instrument navigator parts: the instrument node, the variable elements and the node commands. Written from what the XY plotter calls.
+using System.Drawing;
+using torneTec.Common.VariableAccessLib;
+using torneTec.Visualization.Navigator;
+
+namespace torneTec.Visualization.Instruments.Navigator
+{
+    /// <summary>The node of a connectable instrument: shows the instrument name, selects the instrument.</summary>
+    public class ConnectableInstrumentNavigatorInfo : NavigatorInfoBase
+    {
+        public ConnectableInstrumentNavigatorInfo(ConnectableInstrument instrument)
+        {
+            this.Instrument = instrument;
+            this.ElementsInternal.Add(new InstrumentNameElement(instrument));
+        }
+
+        public ConnectableInstrument Instrument { get; }
+
+        public override bool IsSelected => this.Instrument.IsSelected();
+
+        public override void Select() => this.Instrument.Select();
+
+        public override void AddToSelection() => this.Instrument.Select(true);
+
+        public override void DeselectInternal()
+        {
+        }
+
+        private sealed class InstrumentNameElement : NavigatorItemTextElement
+        {
+            private readonly ConnectableInstrument instrument;
+
+            public InstrumentNameElement(ConnectableInstrument instrument)
+            {
+                this.instrument = instrument;
+            }
+
+            public override string Text => this.instrument.Name;
+        }
+    }
+
+    /// <summary>A dot showing the connection state of a variable: green connected, gray unconnected, red disabled.</summary>
+    public class ConnectionElement : NavigatorItemElement
+    {
+        public ConnectionElement(VariableManager variableManager)
+        {
+            this.VariableManager = variableManager;
+        }
+
+        public VariableManager VariableManager { get; }
+
+        public override int NecessaryWidth => 12;
+
+        public override void Draw(Graphics g, NavigatorItemState state)
+        {
+            VariableManager vm = this.VariableManager;
+            Brush brush = vm == null || !vm.IsConnected ? Brushes.Gray : vm.Enabled ? Brushes.LimeGreen : Brushes.Red;
+            Rectangle r = this.Bounds;
+            int size = System.Math.Min(8, System.Math.Min(r.Width, r.Height));
+            g.FillEllipse(brush, r.Left + (r.Width - size) / 2, r.Top + (r.Height - size) / 2, size, size);
+        }
+    }
+
+    /// <summary>The data type of the connected variable (empty while unconnected).</summary>
+    public class VariableTypeElement : NavigatorItemTextElement
+    {
+        public VariableTypeElement(VariableManager variableManager)
+        {
+            this.VariableManager = variableManager;
+        }
+
+        public VariableManager VariableManager { get; }
+
+        public override string Text => this.VariableManager != null && this.VariableManager.IsConnected ? this.VariableManager.DataType.ToString() : string.Empty;
+    }
+
+    /// <summary>The display name of the connected variable.</summary>
+    public class VariableNameElement : NavigatorItemTextElement
+    {
+        public VariableNameElement(VariableManager variableManager)
+        {
+            this.VariableManager = variableManager;
+        }
+
+        public VariableManager VariableManager { get; }
+
+        public override string Text => this.VariableManager?.DisplayName ?? string.Empty;
+    }
+}
+
+namespace torneTec.Visualization.Instruments.Navigator.Commands
+{
+    /// <summary>Implemented by a node that can be deleted through the navigator.</summary>
+    public interface INavigatorDeleteSupport
+    {
+        bool IsDeletingPossible { get; }
+
+        void Deleting();
+
+        void Delete();
+
+        void Deleted();
+    }
+
+    public class DeleteCommand : NavigatorCommand
+    {
+        private readonly INavigatorDeleteSupport target;
+
+        public DeleteCommand(INavigatorDeleteSupport target)
+            : base("Delete")
+        {
+            this.target = target;
+        }
+
+        public override bool IsEnabled => this.target.IsDeletingPossible;
+
+        public override void Execute()
+        {
+            if (!this.target.IsDeletingPossible)
+            {
+                return;
+            }
+
+            this.target.Deleting();
+            this.target.Delete();
+            this.target.Deleted();
+        }
+    }
+
+    /// <summary>Whether adding a variable may connect several variables at once.</summary>
+    public enum SupportsMultiConnection
+    {
+        No,
+        Yes,
+        Always,
+    }
+
+    /// <summary>Base of the commands that act on the variable of a node.</summary>
+    public abstract class VariableCommand : NavigatorCommand
+    {
+        protected VariableCommand(VariableManager variableManager, string text)
+            : base(text)
+        {
+            this.VariableManager = variableManager;
+        }
+
+        public VariableManager VariableManager { get; }
+
+        /// <summary>The node the command belongs to.</summary>
+        public INavigatorInfo NavigatorInfo { get; set; }
+
+        public override bool IsEnabled => this.VariableManager != null;
+    }
+
+    /// <summary>Adds a variable; the variable selection belongs to the host's variable browser.</summary>
+    public class VariableAddCommand : VariableCommand
+    {
+        public VariableAddCommand(VariableManager variableManager)
+            : base(variableManager, "Add variable")
+        {
+        }
+
+        public SupportsMultiConnection SupportsMultiConnection { get; set; }
+
+        public override void Execute()
+        {
+        }
+    }
+
+    public class VariableCutCommand : VariableCommand
+    {
+        public VariableCutCommand(VariableManager variableManager)
+            : base(variableManager, "Cut")
+        {
+        }
+
+        public override void Execute()
+        {
+        }
+    }
+
+    public class VariableCopyCommand : VariableCommand
+    {
+        public VariableCopyCommand(VariableManager variableManager)
+            : base(variableManager, "Copy")
+        {
+        }
+
+        public override void Execute()
+        {
+        }
+    }
+
+    public class VariablePasteCommand : VariableCommand
+    {
+        public VariablePasteCommand(VariableManager variableManager)
+            : base(variableManager, "Paste")
+        {
+        }
+
+        public override void Execute()
+        {
+        }
+    }
+
+    /// <summary>Removes the connection of the variable.</summary>
+    public class VariableDeleteCommand : VariableCommand
+    {
+        public VariableDeleteCommand(VariableManager variableManager)
+            : base(variableManager, "Delete variable")
+        {
+        }
+
+        public override bool IsEnabled => this.VariableManager != null && this.VariableManager.IsConnected;
+
+        public override void Execute() => this.VariableManager?.SetMainConnection((IVaVariableAccessor)null);
+    }
+
+    /// <summary>Shows the variable in the host's variable browser.</summary>
+    public class SelectInVariableBrowserCommand : VariableCommand
+    {
+        public SelectInVariableBrowserCommand(VariableManager variableManager)
+            : base(variableManager, "Select in variable browser")
+        {
+        }
+
+        public override void Execute()
+        {
+        }
+    }
+
+    public class ShowVariableInfoCommand : VariableCommand
+    {
+        public ShowVariableInfoCommand(VariableManager variableManager)
+            : base(variableManager, "Variable properties")
+        {
+        }
+
+        public override void Execute() => this.VariableManager?.ShowProperties();
+    }
+}

@@ -1,0 +1,403 @@
+// Stand-in for the host's chart library: the element base, its styles, alignment and the element list. Written from what the XY plotter calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Runtime.Serialization;
+using System.Windows.Forms;
+
+namespace torneTec.Visualization.Instruments.XChart
+{
+    /// <summary>
+    /// Base of every chart element: position, styles, alignment slots, lock counter, mouse event.
+    /// An element registers in its parent container on construction and leaves it on Dispose.
+    /// </summary>
+    [Serializable]
+    public abstract class BaseElement : IUserInteraction, IDisposable
+    {
+        private Rectangle position;
+        private int lockCount;
+        private bool disposed;
+
+        [field: NonSerialized]
+        public event MouseDownDelegate OnMouseDown;
+
+        protected BaseElement(IChartContainer parent, Rectangle position)
+        {
+            this.position = position;
+            ChartContainer = parent;
+            parent?.VisualElements.Add(this);
+        }
+
+        /// <summary>Only for elements that restore themselves through ISerializable.</summary>
+        protected BaseElement()
+        {
+        }
+
+        public IChartContainer ChartContainer { get; private set; }
+
+        /// <summary>The chart container at the top of the parent chain.</summary>
+        public ChartContainer RootContainer
+        {
+            get
+            {
+                IChartContainer parent = ChartContainer;
+                while (parent is BaseElement element)
+                {
+                    parent = element.ChartContainer;
+                }
+
+                return parent as ChartContainer;
+            }
+        }
+
+        public virtual Rectangle Position
+        {
+            get => position;
+            set
+            {
+                if (position != value)
+                {
+                    position = value;
+                    Invalidate();
+                }
+            }
+        }
+
+        public BaseStyle BaseStyle { get; } = new BaseStyle();
+
+        public ElementAlignment Alignment { get; } = new ElementAlignment();
+
+        public IChartClient ChartClient { get; set; }
+
+        public ColorProfileElementType ColorProfileElementType { get; set; }
+
+        public bool OwnPositionHandling { get; set; } = true;
+
+        public bool Resizeable { get; set; }
+
+        public bool Moveable { get; set; }
+
+        public bool UseProfileColor { get; set; }
+
+        public bool Visible { get; set; } = true;
+
+        public bool UserInputVisible { get; set; } = true;
+
+        public bool LayoutLocked => lockCount > 0;
+
+        public bool IsDisposed => disposed;
+
+        public virtual void Lock()
+        {
+            lockCount++;
+        }
+
+        public virtual void Unlock()
+        {
+            if (lockCount > 0 && --lockCount == 0)
+            {
+                Invalidate();
+            }
+        }
+
+        public void LockParent()
+        {
+            ChartContainer?.Lock();
+        }
+
+        public void UnlockParent()
+        {
+            ChartContainer?.Unlock();
+        }
+
+        /// <summary>Asks the chart container for a repaint (deferred while locked).</summary>
+        public virtual void Invalidate()
+        {
+            if (!LayoutLocked)
+            {
+                RootContainer?.Invalidate();
+            }
+        }
+
+        /// <summary>Paints the element; the renderer calls it in z-order.</summary>
+        public virtual void Draw(Graphics graphics)
+        {
+        }
+
+        /// <summary>Mouse wheel over the element; true when handled.</summary>
+        public virtual bool MouseWheel(Point point, double speed)
+        {
+            return false;
+        }
+
+        /// <summary>Raises OnMouseDown; called by the input handling.</summary>
+        protected internal virtual void RaiseMouseDown(Point point, MouseButtons mouseButton, MouseClickType clickType)
+        {
+            OnMouseDown?.Invoke(point, mouseButton, clickType);
+        }
+
+        public virtual void Dispose()
+        {
+            if (disposed)
+            {
+                return;
+            }
+
+            disposed = true;
+            ChartContainer root = RootContainer;
+            if (ChartContainer != null)
+            {
+                ChartContainer.VisualElements.Remove(this);
+                (ChartContainer as ContainerElement)?.OnChildRemoved(this);
+            }
+
+            root?.Invalidate();
+        }
+    }
+
+    [Serializable]
+    public class ImageStyle : IDisposable
+    {
+        [NonSerialized]
+        private Bitmap bitmap;
+        private string resourceIdentifier;
+
+        public string ResourceIdentifier
+        {
+            get => resourceIdentifier;
+            set
+            {
+                resourceIdentifier = value;
+                bitmap = null;
+            }
+        }
+
+        public bool ImageDrawingEnabled { get; set; }
+
+        public int ImageTransparency { get; set; }
+
+        public bool UseImageColor { get; set; }
+
+        public Color ImageColor { get; set; }
+
+        public bool IsResourceBitmap { get; set; }
+
+        /// <summary>The image for ResourceIdentifier, resolved once through the container's resource callback.</summary>
+        public Bitmap GetBitmap(ChartContainer container)
+        {
+            if (bitmap == null && !string.IsNullOrEmpty(resourceIdentifier) && container?.ResourceCallback != null)
+            {
+                string id = resourceIdentifier;
+                bitmap = container.ResourceCallback(ref id);
+            }
+
+            return bitmap;
+        }
+
+        public void Dispose()
+        {
+            bitmap = null;
+        }
+    }
+
+    [Serializable]
+    public class BaseStyle
+    {
+        public Color BackColor { get; set; } = Color.Transparent;
+
+        public bool BorderDrawingEnabled { get; set; } = true;
+
+        public Color BorderColor { get; set; } = Color.Gray;
+
+        public bool HighlightingEnabled { get; set; }
+
+        public Color HighlightColor { get; set; } = Color.FromArgb(180, Color.Tomato);
+
+        public ImageStyle Image { get; set; } = new ImageStyle();
+    }
+
+    [Serializable]
+    public class ElementToolTip
+    {
+        public string Text { get; set; }
+
+        public int Duration { get; set; } = 5000;
+    }
+
+    /// <summary>One alignment slot: how an edge or a size of an element is found.</summary>
+    [Serializable]
+    public class AlignmentDataElement
+    {
+        public AlignmentDataElement(AlignmentType alignmentType)
+        {
+            AlignmentType = alignmentType;
+        }
+
+        public AlignmentDataElement(AlignmentType alignmentType, int value)
+        {
+            AlignmentType = alignmentType;
+            Value = value;
+        }
+
+        public AlignmentDataElement(AlignmentType alignmentType, BaseElement element)
+        {
+            AlignmentType = alignmentType;
+            Element = element;
+        }
+
+        public AlignmentType AlignmentType { get; }
+
+        public int Value { get; }
+
+        public BaseElement Element { get; }
+    }
+
+    [Serializable]
+    public class ElementAlignment
+    {
+        public AlignmentDataElement Left { get; set; }
+
+        public AlignmentDataElement Top { get; set; }
+
+        public AlignmentDataElement Right { get; set; }
+
+        public AlignmentDataElement Bottom { get; set; }
+
+        public AlignmentDataElement Width { get; set; }
+
+        public AlignmentDataElement Height { get; set; }
+    }
+
+    /// <summary>The signals of a container, in drawing order (last drawn on top).</summary>
+    [Serializable]
+    public class SignalCollection : IEnumerable<ChartSignal>
+    {
+        private readonly List<ChartSignal> signals = new List<ChartSignal>();
+
+        public int Count => signals.Count;
+
+        public ChartSignal this[int index] => signals[index];
+
+        public bool Contains(ChartSignal signal) => signals.Contains(signal);
+
+        internal void Add(ChartSignal signal) => signals.Add(signal);
+
+        internal void Remove(ChartSignal signal) => signals.Remove(signal);
+
+        public void MoveToTop(ChartSignal signal)
+        {
+            if (signals.Remove(signal))
+            {
+                signals.Add(signal);
+            }
+        }
+
+        public void MoveToBottom(ChartSignal signal)
+        {
+            if (signals.Remove(signal))
+            {
+                signals.Insert(0, signal);
+            }
+        }
+
+        public IEnumerator<ChartSignal> GetEnumerator() => signals.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>The elements of a container, in drawing order (last drawn on top). Signals are kept apart.</summary>
+    [Serializable]
+    public class VisualElementCollection : IEnumerable<BaseElement>
+    {
+        private readonly List<BaseElement> elements = new List<BaseElement>();
+
+        public SignalCollection Signals { get; } = new SignalCollection();
+
+        public int Count => elements.Count;
+
+        public BaseElement this[int index] => elements[index];
+
+        public bool Contains(BaseElement element) => elements.Contains(element) || (element is ChartSignal s && Signals.Contains(s));
+
+        public void Add(BaseElement element)
+        {
+            if (element is ChartSignal signal)
+            {
+                Signals.Add(signal);
+            }
+            else if (!elements.Contains(element))
+            {
+                elements.Add(element);
+            }
+        }
+
+        public void Remove(BaseElement element)
+        {
+            if (element is ChartSignal signal)
+            {
+                Signals.Remove(signal);
+            }
+            else
+            {
+                elements.Remove(element);
+            }
+        }
+
+        public void MoveToTop(BaseElement element)
+        {
+            if (element is ChartSignal signal)
+            {
+                Signals.MoveToTop(signal);
+            }
+            else if (elements.Remove(element))
+            {
+                elements.Add(element);
+            }
+        }
+
+        public void MoveToBottom(BaseElement element)
+        {
+            if (element is ChartSignal signal)
+            {
+                Signals.MoveToBottom(signal);
+            }
+            else if (elements.Remove(element))
+            {
+                elements.Insert(0, element);
+            }
+        }
+
+        public IEnumerator<BaseElement> GetEnumerator() => elements.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>Writes and reads all serializable fields of a type and its bases (for elements that are ISerializable).</summary>
+    internal static class ElementSerialization
+    {
+        public static void Save(object obj, Type type, SerializationInfo info)
+        {
+            var members = FormatterServices.GetSerializableMembers(type);
+            object[] values = FormatterServices.GetObjectData(obj, members);
+            for (int i = 0; i < members.Length; i++)
+            {
+                info.AddValue(Key(members[i]), values[i]);
+            }
+        }
+
+        public static void Load(object obj, Type type, SerializationInfo info)
+        {
+            var members = FormatterServices.GetSerializableMembers(type);
+            object[] values = new object[members.Length];
+            for (int i = 0; i < members.Length; i++)
+            {
+                values[i] = info.GetValue(Key(members[i]), ((System.Reflection.FieldInfo)members[i]).FieldType);
+            }
+
+            FormatterServices.PopulateObjectMembers(obj, members, values);
+        }
+
+        private static string Key(System.Reflection.MemberInfo member) => member.DeclaringType.Name + "." + member.Name;
+    }
+}
