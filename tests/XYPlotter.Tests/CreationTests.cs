@@ -1,7 +1,3 @@
-using System.Drawing;
-using System.Linq;
-using System.Windows.Forms;
-using torneTec.Visualization;
 using torneTec.Visualization.Instruments.XYPlotter;
 using Xunit;
 
@@ -10,15 +6,10 @@ public class CreationTests
     [Fact]
     public void InstrumentCreatedInContainerShowsEmptyChartWithAxesAndGrid()
     {
-        using (var form = new Form())
+        using (var host = new TestHost())
         {
-            var container = new InstrumentContainer { Dock = DockStyle.Fill };
-            form.Controls.Add(container);
-            var instrument = new XYPlotterInstrument();
-
-            container.AddInstrument(instrument, new Rectangle(0, 0, 400, 400));
-
-            XYPlot plot = instrument.ActiveXYPlot;
+            XYPlotterInstrument instrument = host.Instrument;
+            XYPlot plot = host.Plot;
             Assert.Equal(10, plot.XAxis.Max);
             Assert.Equal(-1.2, plot.YAxis.Min, 6);
             Assert.True(plot.Grid.Enabled);

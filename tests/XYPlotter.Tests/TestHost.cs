@@ -1,0 +1,71 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using torneTec.Common.VariableAccessLib;
+using torneTec.Common.Visualization;
+using torneTec.Visualization;
+using torneTec.Visualization.Instruments.XYPlotter;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Does the host's part for the tests, as the example does: a window with the stand-in container, one
+/// instrument created in it, variables registered in the access manager, connections made through the
+/// instrument's connection object, and one measurement that writes rows.
+/// </summary>
+sealed class TestHost : IDisposable
+{
+    public readonly Form Form = new Form { ClientSize = new Size(420, 420) };
+    public readonly InstrumentContainer Container = new InstrumentContainer { Dock = DockStyle.Fill };
+    public readonly VariableAccessManager AccessManager = (VariableAccessManager)ServiceProvider.Instance.GetService<IVaVariableAccessManager>();
+    public readonly InstrumentToolState ToolState = (InstrumentToolState)ServiceProvider.Instance.GetService<IInstrumentToolState>();
+    public readonly XYPlotterInstrument Instrument = new XYPlotterInstrument();
+
+    public TestHost()
+    {
+        this.Form.Controls.Add(this.Container);
+        this.Container.AddInstrument(this.Instrument, new Rectangle(0, 0, 400, 400));
+    }
+
+    public XYPlot Plot => this.Instrument.ActiveXYPlot;
+
+    /// <summary>The variable of that name, registered on first use.</summary>
+    public VariableInfo Variable(string name) => this.AccessManager.FindVariable(name) ?? this.AccessManager.AddVariable(name);
+
+    /// <summary>Connects the named variables in order (X, Y, X, Y...) through the connection object.</summary>
+    public void Connect(params string[] names)
+    {
+        var infos = (IVaVariableInfos)this.AccessManager.CreateInstance(typeof(IVaVariableInfos).GUID);
+        foreach (string name in names)
+        {
+            infos.Add(this.Variable(name));
+        }
+        this.Instrument.ConnectionObjectInternal.ConnectWithVariables(infos);
+    }
+
+    /// <summary>One measurement, one transmission: writes value(time) of each named variable for each time.</summary>
+    public void Measure(double[] times, params (string Name, Func<double, double> Value)[] columns)
+    {
+        this.ToolState.StartMeasurement();
+        this.AccessManager.BeginTransmission();
+        foreach (double t in times)
+        {
+            foreach (var column in columns)
+            {
+                this.AccessManager.Write(this.Variable(column.Name), t, column.Value(t));
+            }
+        }
+        this.AccessManager.EndTransmission();
+        this.ToolState.StopMeasurement();
+    }
+
+    public static double[] Times(int count, double step = 0.01) => Enumerable.Range(0, count).Select(i => i * step).ToArray();
+
+    public void Dispose()
+    {
+        this.Container.RemoveInstrument(this.Instrument);
+        this.Form.Dispose();
+    }
+}
