@@ -11,6 +11,8 @@ using torneTec.Common.VariableAccessLib;
 using torneTec.Common.Visualization;
 using torneTec.Visualization;
 using torneTec.Visualization.Instruments.XYPlotter;
+using torneTec.Visualization.Navigator;
+using torneTec.Visualization.PropertyGrid;
 
 static class Program
 {
@@ -35,9 +37,23 @@ static class Program
         }
 
         Application.EnableVisualStyles();
-        var form = new Form { Text = "XY Plotter - " + Path.GetFileName(args[0]), ClientSize = new Size(640, 520) };
+        var form = new Form { Text = "XY Plotter - " + Path.GetFileName(args[0]), ClientSize = new Size(1000, 600) };
         var container = new InstrumentContainer { Dock = DockStyle.Fill };
-        form.Controls.Add(container);
+        // Beside the layout: the navigator tree above the property grid, as in the host's window.
+        var side = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
+        var navigator = new NavigatorTree { Dock = DockStyle.Fill };
+        var properties = new PropertyPanel { Dock = DockStyle.Fill };
+        side.Panel1.Controls.Add(navigator);
+        side.Panel2.Controls.Add(properties);
+        var split = new SplitContainer { Dock = DockStyle.Fill };
+        split.Panel1.Controls.Add(container);
+        split.Panel2.Controls.Add(side);
+        form.Controls.Add(split);
+        form.Load += (s, e) =>
+        {
+            split.SplitterDistance = 640;
+            side.SplitterDistance = side.Height * 2 / 5;
+        };
 
         // The CSV's columns become the variables of the measurement.
         var accessManager = (VariableAccessManager)ServiceProvider.Instance.GetService<IVaVariableAccessManager>();
@@ -45,6 +61,8 @@ static class Program
 
         var instrument = new XYPlotterInstrument();
         container.AddInstrument(instrument, new Rectangle(0, 0, 600, 480));
+        navigator.AddRoot(instrument.NavigatorInfo);
+        properties.Instrument = instrument;
 
         // Each X/Y pair is connected through the instrument's own connection object, as the host does.
         var infos = (IVaVariableInfos)accessManager.CreateInstance(typeof(IVaVariableInfos).GUID);

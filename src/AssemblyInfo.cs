@@ -12,3 +12,4 @@ using torneTec.Common.VariableAccessLib;
 
 [assembly: System.Runtime.InteropServices.ComVisible(false)]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("XYPlotter.Tests")]

@@ -847,6 +847,7 @@ public abstract class Axis : MarshalByRefObject, IViXYPlotterAxis, IDropTarget, 
 			result = ScalingModeConstants.vixyAxisScalingModeExtended;
 			break;
 		case AxisScalingMode.Floating:
+		case AxisScalingMode.Percentage:
 			result = ScalingModeConstants.vixyAxisScalingModeAuto;
 			break;
 		default:

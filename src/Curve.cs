@@ -1115,7 +1115,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         var commonRasters = GetCommonUsedRasters();
         if (commonRasters != null && commonRasters.Count > 0)
         {
-          var currentRasterName = XRaster.UniqueName;
+          var currentRasterName = XRaster.RasterName;
           foreach (var raster in commonRasters)
           {
             var rasterContextItem = new ToolStripMenuItem(raster.Name);
@@ -2347,13 +2347,13 @@ namespace torneTec.Visualization.Instruments.XYPlotter
     }
 
     /// <summary>
-    /// Disposes the writer but keeps the reference, so the Logger property returns the disposed
-    /// instance until it is replaced.
+    /// Disposes the writer and drops the reference, so the next start gets a new writer.
     /// </summary>
     internal void StopLogging()
     {
       Logger.LoggingEnabled = false;
       Logger.Dispose();
+      logger = null;
       DataLogger.DataLogWriter = null;
     }
 

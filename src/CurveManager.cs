@@ -617,8 +617,8 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             // The curve is in the list before Active is set, so code reacting to activation can
             // find it among Curves.
             Curves.Add(curve);
-            curve.Active = true;
             XyPlot.SymbolView.AddCurve(curve, color);
+            curve.Active = true;
 
             // Listeners are notified only after the curve is fully set up and registered in the
             // symbol view.

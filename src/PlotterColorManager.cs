@@ -159,7 +159,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         #region Internal properties
 
         [Browsable(false)]
-        internal Boolean IsValid => this.XyPlot.IsValid;
+        internal Boolean IsValid => this.XyPlot?.IsValid ?? false;
 
         [Browsable(false)]
         internal XYPlot XyPlot { get; private set; }

@@ -705,6 +705,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                                 // A Y that follows its own X goes to that curve. A Y with no X
                                 // before it moves to the next curve instead. For example, the
                                 // order Y,Y fills curves 0 and 1 with Y only.
+                                bool yStartsCurve = curveIndex < verifiedCurveCounter;
                                 if (curveIndex >= verifiedCurveCounter)
                                 {
                                     verifiedCurveCounter = curveIndex;
@@ -737,8 +738,8 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                                     if (!curve.YVariable.VariableManager.VariableIsSupported(connectionInfo.MainVariable))
                                     {
                                         //finally we could not import this variable on dynamic way, ignore import of
-                                        //  this signal
-                                        curveIndex--;
+                                        //  this signal; only a Y that started a curve gives it back
+                                        if (yStartsCurve) curveIndex--;
 
                                         continue;
                                     }

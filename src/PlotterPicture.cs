@@ -590,6 +590,11 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         UpdatePictureState();
         migratingOldPlotter = false;
       }
+      else if (backgroundElement != null)
+      {
+        // A loaded element follows resizes again; the container's handlers are not saved with it.
+        plotterColorManager.XyPlot.ChartContainer.SizeChanged += ChartContainer_SizeChanged;
+      }
     }
 
     /// <summary>

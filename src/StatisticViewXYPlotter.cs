@@ -107,9 +107,13 @@ namespace torneTec.Visualization.Instruments.XYPlotter
 
                     if (this.signal != null)
                     {
-                        // Statistics refresh only when the signal reports new data, so the table
-                        // shows the placeholder text until the first change.
+                        // Statistics refresh when the signal reports new data; data it already
+                        // holds is shown at once.
                         this.signal.SignalDataChanged += this.SignalDataChanged;
+                        if (this.signal.Statistics.IndexOfLastSourceBufferItem >= this.signal.Statistics.IndexOfFirstSourceBufferItem)
+                        {
+                            this.SignalDataChanged();
+                        }
                     }
                 }
             }

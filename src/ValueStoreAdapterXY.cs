@@ -346,8 +346,6 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             long indexFirstItemY;
             long indexLastItemY;
 
-            long removedItems = 0;
-
             //get indexes of the ValueStore blocks to be plotted
             if (curve.VectorModeEnabled)
             {
@@ -406,10 +404,6 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                 {
                     indexFirstItemX += this.BufferSize;
                 }
-
-                // The returned index is relative to the trimmed array. This offset shifts it back
-                // to the position counted from the X store's first item.
-                removedItems = indexFirstItemX - valueStoreAccessXT.IndexOfFirstItem;
             }
 
             //calculate x limited values, x-values for intersection is for the PX-Value store
@@ -433,8 +427,8 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                 ySource = yValues[nearestDataPointIndex] * base.Signal.YConversionFactor + base.Signal.YConversionOffset;
             }
 
-            //return result
-            return nearestDataPointIndex + removedItems;
+            //return result (ring index of the point: the arrays start at indexFirstItemX)
+            return (indexFirstItemX + nearestDataPointIndex) % this.BufferSize;
         }
 
         /// <summary>
@@ -852,7 +846,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         /// <returns>Array of y values for the time range</returns>
         public override double[] GetYTValues(long indexOfFirstItem, long indexOfLastItem)
         {
-            return this.valueStoreAccessYT.FillDoubleArrayY(indexOfFirstItem, indexOfLastItem);
+            return this.valueStoreAccessYT.FillDoubleArrayY(indexOfFirstItem, indexOfLastItem - indexOfFirstItem + 1);
         }
 
         /// <summary>
@@ -1101,7 +1095,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             long lastOptimized = stopIndex;
 
             //calculate the number of values between the indexes, can't do the simple minus because of full buffers and overruns
-            long bufferSize = lastOptimized - firstOptimized;
+            long bufferSize = lastOptimized - firstOptimized + 1;
             if (lastOptimized < firstOptimized)
             {
                 bufferSize += valueStoreAccessXT.BufferSize;

@@ -29,7 +29,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
   [Serializable]
   [ComVisible(true)]
   [ComDefaultInterface(typeof(IViXYPlotterZoom))]
-  public class XYPlot : MarshalByRefObject, IViXYPlotterZoom, ISerializable, IPlotComponents, IXYPlotterZoomInternal, IVariableDropTarget, IChartClient, IDisposable
+  public class XYPlot : MarshalByRefObject, IViXYPlotterZoom, ISerializable, IPlotComponents, IXYPlotterZoomInternal, IVariableDropTarget, IChartClient, IDisposable, IDropTarget
   {
     #region Private Variables
     private const byte DistanceActivateCurveContextMenu = 15;
@@ -62,8 +62,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
 
     /// <summary>
     /// Restores from one of three stream versions. Version 1 has no DataCursor and version 2 has no
-    /// TimeCursor, so those members stay null after loading older data. OnEndCreating creates a
-    /// missing TimeCursor.
+    /// TimeCursor, so those members stay null after loading older data. OnEndCreating creates them.
     /// </summary>
     protected XYPlot(SerializationInfo info, StreamingContext context)
     {
@@ -178,7 +177,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
     [XYPlotterDescription("ChartSettings_Description")]
     [SortOrder(90)]
     [HelpID(503451682)]
-    public LayoutSettings LayoutSettings { get; }
+    public LayoutSettings LayoutSettings { get; private set; }
 
     [XYPlotterDisplayName("SelectedElement_DisplayName_Name")]
     [XYPlotterDescription("SelectedElement_Description_Name")]
@@ -196,7 +195,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
     public CurveManager Curves { get; }
 
     [Browsable(false)]
-    public DataCursor DataCursor { get; }
+    public DataCursor DataCursor { get; private set; }
 
     [Browsable(false)]
     public SymbolView SymbolView { get; private set; }
@@ -487,10 +486,21 @@ namespace torneTec.Visualization.Instruments.XYPlotter
     public void OnEndCreating()
     {
       // Also runs after deserialization. Existing elements are reused there, and only missing ones
-      // are created.
+      // are created: older streams have no DataCursor or TimeCursor, and layout settings of
+      // version 1 don't know their plot.
       if (TimeCursor == null)
       {
         TimeCursor = new TimeCursor(this);
+      }
+
+      if (DataCursor == null)
+      {
+        DataCursor = new DataCursor(this);
+      }
+
+      if (!LayoutSettings.IsValid)
+      {
+        LayoutSettings = new LayoutSettings(this);
       }
 
       if (PlotChartContainer == null)

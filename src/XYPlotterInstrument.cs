@@ -1369,7 +1369,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             }
         }
 
-        [TypeConverter(typeof(ExpandableObjectConverter)), SortOrder(90), XYPlotterDescription("XYPlotterInstrument_Description_SelectedElement"), XYPlotterDisplayName("XYPlotterInstrument_Description_SelectedElement"), XYPlotterCategory("SelectedElementCategory", 10)]
+        [TypeConverter(typeof(ExpandableObjectConverter)), SortOrder(90), XYPlotterDescription("XYPlotterInstrument_Description_SelectedElement"), XYPlotterDisplayName("XYPlotterInstrument_DisplayName_SelectedElement"), XYPlotterCategory("SelectedElementCategory", 10)]
         [HelpID(503451661)]
         public object SelectedElement { get; set; }
 
@@ -1494,6 +1494,12 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             this.drawingMode = info.GetValue<DrawingModeConstants>("DrawingMode");
             this.xyplots = info.GetValue<List<XYPlot>>("xyPlots");
             this.ToolStates = info.GetValue<ToolStates>("ToolStates");
+        }
+
+        // The list is filled only once the whole graph is read, so the first plot is taken here.
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
             if (this.xyplots.Count > 0)
             {
                 this.ActiveXYPlot = this.xyplots[0];

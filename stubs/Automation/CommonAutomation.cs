@@ -20,15 +20,17 @@ namespace torneTec.Common.Automation
         public delegate void STACallWrapperVoid<T>(T arg);
         public delegate void STACallWrapperVoid<T1, T2, T3, T4>(T1 arg1, T2 arg2, T3 arg3, T4 arg4);
 
-        private static SynchronizationContext windowContext;
-        private static Thread windowThread;
+        // The window thread of the object that owns this invoker: the first thread with a WinForms
+        // context that creates or uses it.
+        private SynchronizationContext windowContext;
+        private Thread windowThread;
 
         public STAInvoker()
         {
             Capture();
         }
 
-        private static void Capture()
+        private void Capture()
         {
             if (windowContext == null && SynchronizationContext.Current is WindowsFormsSynchronizationContext context)
             {

@@ -59,3 +59,36 @@ namespace torneTec.Common.DataTypes
         Float64
     }
 }
+
+namespace torneTec.Common.MeasurementConfiguration
+{
+    /// <summary>The one platform of the stand-in measurement: every variable is measured in its one raster.</summary>
+    public class MeasurementPlatform : IPlatform
+    {
+        public MeasurementPlatform(string name, string rasterName)
+        {
+            this.Name = name;
+            this.Raster = new MeasurementRaster(this, rasterName);
+        }
+
+        public string Name { get; }
+
+        public MeasurementRaster Raster { get; }
+    }
+
+    /// <summary>A plain raster without triggers.</summary>
+    public class MeasurementRaster : IRaster
+    {
+        internal MeasurementRaster(IPlatform platform, string name)
+        {
+            this.Platform = platform;
+            this.Name = name;
+        }
+
+        public string Name { get; }
+
+        public IPlatform Platform { get; }
+
+        public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+    }
+}

@@ -153,13 +153,14 @@ namespace torneTec.Common.VariableAccessLib
     }
 
     /// <summary>A measured scalar variable with its value store (values plus time axis).</summary>
-    public class VariableInfo : IVaDeviceVariableInfo, IVariablePathSerialization
+    public class VariableInfo : IVaDeviceVariableInfo, IVariablePathSerialization, IVaBufferVariableInfo, IVaBufferSignal
     {
-        internal VariableInfo(string name, string unit, string deviceName, int capacity)
+        internal VariableInfo(string name, string unit, MeasurementPlatform platform, int capacity)
         {
             this.Name = name;
             this.Unit = unit ?? string.Empty;
-            this.DeviceName = deviceName;
+            this.DeviceName = platform.Name;
+            this.Raster = platform.Raster;
             this.Store = new ValueStore(capacity, true);
             this.Accessor = new VariableAccessor(this);
         }
@@ -177,6 +178,11 @@ namespace torneTec.Common.VariableAccessLib
         public IList<int> Dimensions => null;
         public ValueStore Store { get; }
         public VariableAccessor Accessor { get; }
+        /// <summary>The raster the variable is measured in.</summary>
+        public IRaster Raster { get; }
+        public IVaBufferSignal Signal => this;
+        public IEnumerable<IRaster> UsedRasters => new[] { this.Raster };
+        public IVaVariableInfo GetVariableInfo(IRaster raster) => raster == this.Raster ? this : null;
         /// <summary>The variable info itself stands for the connection in automation.</summary>
         public object ConnectionAutomationObject => this;
 
@@ -221,17 +227,18 @@ namespace torneTec.Common.VariableAccessLib
         private readonly List<VariableInfo> variables = new List<VariableInfo>();
         private readonly List<VariableInfo> written = new List<VariableInfo>();
         private readonly int capacity;
+        private readonly MeasurementPlatform platform;
         private bool transmitting;
 
         /// <param name="deviceName">Platform name, the first part of each variable path.</param>
         /// <param name="capacity">Ring buffer size (items) of each variable's value store.</param>
         public VariableAccessManager(string deviceName = "Platform", int capacity = 100000)
         {
-            this.DeviceName = deviceName;
+            this.platform = new MeasurementPlatform(deviceName, "Periodic");
             this.capacity = capacity;
         }
 
-        public string DeviceName { get; }
+        public string DeviceName => this.platform.Name;
 
         public IReadOnlyList<VariableInfo> Variables => this.variables;
 
@@ -240,10 +247,10 @@ namespace torneTec.Common.VariableAccessLib
         public event VaDataTransmissionEventHandler OnDataTransmissionPrepare;
         public event VaDataTransmissionEventHandler OnDataTransmissionComplete;
 
-        /// <summary>Registers a measured scalar variable.</summary>
-        public VariableInfo AddVariable(string name, string unit = "")
+        /// <summary>Registers a measured scalar variable; capacity 0 takes the manager's store size.</summary>
+        public VariableInfo AddVariable(string name, string unit = "", int capacity = 0)
         {
-            var info = new VariableInfo(name, unit, this.DeviceName, this.capacity);
+            var info = new VariableInfo(name, unit, this.platform, capacity > 0 ? capacity : this.capacity);
             this.variables.Add(info);
             return info;
         }

@@ -96,6 +96,9 @@ namespace torneTec.Visualization
 
         public bool Disposed { get; private set; }
 
+        /// <summary>The menu shown for the last right-button drop, or null.</summary>
+        public ContextMenuStrip DropMenu { get; private set; }
+
         /// <summary>The element under the mouse during a variable drag; the plotter keeps its own typed one.</summary>
         public object VariableDropTarget { get; set; }
 
@@ -151,8 +154,9 @@ namespace torneTec.Visualization
             return true;
         }
 
-        /// <summary>Null (disconnect) is supported; so is every known variable.</summary>
-        public bool VariableIsSupported(IVaVariableInfo variable) => true;
+        /// <summary>Null (disconnect) is supported; so is every variable the access manager gives an accessor for.</summary>
+        public bool VariableIsSupported(IVaVariableInfo variable) =>
+            variable == null || this.VarAccessManager == null || this.VarAccessManager.GetVariableAccessor(variable, this.VarAccessType) != null;
 
         public void DisconnectVariables()
         {
@@ -278,6 +282,8 @@ namespace torneTec.Visualization
                 // Right-button drop: the menu decides.
                 var menu = new ContextMenuStrip();
                 this.FillContextMenu(ref menu, new Point(e.X, e.Y), e);
+                this.DropMenu?.Dispose();
+                this.DropMenu = menu;
                 if (menu != null && menu.Items.Count > 0)
                 {
                     menu.Show(new Point(e.X, e.Y));

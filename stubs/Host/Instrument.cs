@@ -310,6 +310,11 @@ namespace torneTec.Visualization
             if (this.isActive != active)
             {
                 this.isActive = active;
+                // An inactive instrument is shown by its own Draw (disabled look), not by its child window.
+                if (this.childWindow != null)
+                {
+                    this.childWindow.Visible = active;
+                }
                 this.OnActiveStateChanged(this, new ActiveStateChangedEventArgs(active));
             }
         }

@@ -80,13 +80,17 @@ namespace torneTec.Visualization
 
         public void SetInstrumentActive(InstrumentCore instrument, bool active) => ((IInstrumentCoreInternal)instrument).Active = active;
 
-        /// <summary>Runs a command on the selected instruments; true if one of them handled it.</summary>
+        /// <summary>
+        /// Sends a command message to the selected instruments; true if one of them handled it. Only
+        /// NotSupported keeps the message back: NotSupportedDisabled greys the host's button, but the
+        /// message still reaches the instrument.
+        /// </summary>
         public bool ExecuteCommand(string commandId)
         {
             bool handled = false;
             foreach (InstrumentCore instrument in this.instruments.ToArray())
             {
-                if (instrument.IsSelected() && instrument.IsCommandIDSupported(commandId) == CommandIDSupportedType.Support)
+                if (instrument.IsSelected() && instrument.IsCommandIDSupported(commandId) != CommandIDSupportedType.NotSupported)
                 {
                     handled |= instrument.HostCommandMessage(commandId);
                 }
@@ -121,7 +125,7 @@ namespace torneTec.Visualization
                 child.MouseMove += (s, e) => instrument.RaiseMouseEvent("Move", e);
                 child.MouseClick += (s, e) => instrument.RaiseMouseEvent("Click", e);
                 child.MouseDoubleClick += (s, e) => instrument.RaiseMouseEvent("DoubleClick", e);
-                child.MouseWheel += (s, e) => instrument.RaiseMouseEvent("Wheel", e);
+                child.MouseWheel += (s, e) => this.ChildWheel(instrument, child, e);
                 child.MouseEnter += (s, e) => instrument.RaiseMouseEnterLeave(true);
                 child.MouseLeave += (s, e) => instrument.RaiseMouseEnterLeave(false);
                 child.MouseHover += (s, e) => instrument.RaiseMouseHover();
@@ -134,6 +138,7 @@ namespace torneTec.Visualization
                 child.DragLeave += (s, e) => this.EndDrag(e);
             }
             this.PlaceChildWindow(instrument);
+            child.Visible = instrument.IsActive;
             if (!child.IsHandleCreated)
             {
                 child.CreateControl();
@@ -315,6 +320,18 @@ namespace torneTec.Visualization
             {
                 Point client = this.PointToClient(child.PointToScreen(e.Location));
                 this.ShowInstrumentMenu(instrument, this.ToInstrument(instrument, client), client);
+            }
+        }
+
+        // The wheel over the child window: when the instrument takes it, it does not go on to the container.
+        private void ChildWheel(InstrumentCore instrument, Control child, MouseEventArgs e)
+        {
+            instrument.RaiseMouseEvent("Wheel", e);
+            Point layout = this.PointToClient(child.PointToScreen(e.Location));
+            layout.Offset(this.ScrollOffset);
+            if (instrument.HandleMouseWheel(layout) && e is HandledMouseEventArgs handled)
+            {
+                handled.Handled = true;
             }
         }
 

@@ -156,7 +156,11 @@ namespace torneTec.Visualization
 
         public bool VariableIsSupported(IVaVariableInfo variable) => this.ConnectionObject?.VariableIsSupported(variable) ?? true;
 
-        /// <summary>Replaces the label macros ({%VARIABLE%}, {%UNIT%}, ...) with the connected variable's data.</summary>
+        /// <summary>
+        /// Replaces the label macros with the connected variable's data: name ({%CONNECTION%},
+        /// {%VARIABLE%}, {%SIGNALNAME%}), unit, path, block (the path before the name), platform,
+        /// data type, value mode and instrument name; the ones the stand-in variables lack become empty.
+        /// </summary>
         public string ReplaceMacros(string text)
         {
             if (string.IsNullOrEmpty(text))
@@ -164,17 +168,26 @@ namespace torneTec.Visualization
                 return text;
             }
             IVaVariableInfo info = this.GetVariableInfo();
-            string path = (info as IVaDeviceVariableInfo)?.Path ?? info?.Name ?? string.Empty;
+            string name = info?.Name ?? string.Empty;
+            string unit = info?.Unit ?? string.Empty;
+            string path = (info as IVaDeviceVariableInfo)?.Path ?? name;
             int slash = path.LastIndexOf('/');
-            return text
-                .Replace("{%VARIABLE%}", info?.Name ?? string.Empty)
-                .Replace("{%UNIT%}", info?.Unit ?? string.Empty)
-                .Replace("{%PATH%}", path)
-                .Replace("{%BLOCK%}", slash > 0 ? path.Substring(0, slash) : string.Empty)
+            string block = slash > 0 ? path.Substring(0, slash) : string.Empty;
+            text = text
+                .Replace("{%CONNECTION%}", name).Replace("{%VARIABLE%}", name).Replace("{%SIGNALNAME%}", name)
+                .Replace("{%CONUNIT%}", unit).Replace("{%UNIT%}", unit)
+                .Replace("{%ORIGINPATH%}", path).Replace("{%PATH%}", path).Replace("{%URI%}", path)
+                .Replace("{%CONBLOCK%}", block).Replace("{%BLOCK%}", block).Replace("{%STRUCT%}", block)
                 .Replace("{%DEVICE%}", this.DeviceDisplayName ?? string.Empty)
                 .Replace("{%DATATYPE%}", info != null ? info.DataType.ToString() : string.Empty)
-                .Replace("{%MODE%}", this.ModeText)
-                .Replace("{%DESCRIPTION%}", string.Empty);
+                .Replace("{%DISPLAYMODE%}", this.ModeText).Replace("{%MODE%}", this.ModeText)
+                .Replace("{%INSTRUMENTDESCRIPTION%}", string.Empty)
+                .Replace("{%INSTRUMENT%}", (this.Owner as InstrumentCore)?.Name ?? string.Empty);
+            foreach (string empty in new[] { "{%DESCRIPTION%}", "{%INDEX%}", "{%MAXHARDLIMIT%}", "{%MAXWEAKLIMIT%}", "{%MINHARDLIMIT%}", "{%MINWEAKLIMIT%}" })
+            {
+                text = text.Replace(empty, string.Empty);
+            }
+            return text;
         }
 
         /// <summary>Reconnects the variable saved with the manager (after loading; Initialize first).</summary>

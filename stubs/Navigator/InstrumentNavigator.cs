@@ -144,15 +144,21 @@ namespace torneTec.Visualization.Instruments.Navigator.Commands
             this.VariableManager = variableManager;
         }
 
+        /// <summary>The host's variable clipboard: the variable the last Cut or Copy took, or null.</summary>
+        public static IVaVariableInfo ClipboardVariable { get; protected set; }
+
         public VariableManager VariableManager { get; }
 
         /// <summary>The node the command belongs to.</summary>
         public INavigatorInfo NavigatorInfo { get; set; }
 
         public override bool IsEnabled => this.VariableManager != null;
+
+        /// <summary>Connects the variable (null: disconnects) through the instrument's connection object.</summary>
+        protected void Connect(IVaVariableInfo variable) => this.VariableManager.ConnectionObject?.ConnectAsMainVariable(variable, this.VariableManager);
     }
 
-    /// <summary>Adds a variable; the variable selection belongs to the host's variable browser.</summary>
+    /// <summary>Adds a variable; the variable selection belongs to the host's variable browser, which the stand-in host has not.</summary>
     public class VariableAddCommand : VariableCommand
     {
         public VariableAddCommand(VariableManager variableManager)
@@ -162,11 +168,14 @@ namespace torneTec.Visualization.Instruments.Navigator.Commands
 
         public SupportsMultiConnection SupportsMultiConnection { get; set; }
 
+        public override bool IsEnabled => false;
+
         public override void Execute()
         {
         }
     }
 
+    /// <summary>Takes the variable to the clipboard and disconnects it.</summary>
     public class VariableCutCommand : VariableCommand
     {
         public VariableCutCommand(VariableManager variableManager)
@@ -174,8 +183,12 @@ namespace torneTec.Visualization.Instruments.Navigator.Commands
         {
         }
 
+        public override bool IsEnabled => this.VariableManager != null && this.VariableManager.IsConnected;
+
         public override void Execute()
         {
+            ClipboardVariable = this.VariableManager.GetVariableInfo();
+            this.Connect(null);
         }
     }
 
@@ -186,11 +199,12 @@ namespace torneTec.Visualization.Instruments.Navigator.Commands
         {
         }
 
-        public override void Execute()
-        {
-        }
+        public override bool IsEnabled => this.VariableManager != null && this.VariableManager.IsConnected;
+
+        public override void Execute() => ClipboardVariable = this.VariableManager.GetVariableInfo();
     }
 
+    /// <summary>Connects the clipboard's variable.</summary>
     public class VariablePasteCommand : VariableCommand
     {
         public VariablePasteCommand(VariableManager variableManager)
@@ -198,8 +212,14 @@ namespace torneTec.Visualization.Instruments.Navigator.Commands
         {
         }
 
+        public override bool IsEnabled => this.VariableManager != null && ClipboardVariable != null && this.VariableManager.VariableIsSupported(ClipboardVariable);
+
         public override void Execute()
         {
+            if (this.IsEnabled)
+            {
+                this.Connect(ClipboardVariable);
+            }
         }
     }
 
@@ -213,7 +233,7 @@ namespace torneTec.Visualization.Instruments.Navigator.Commands
 
         public override bool IsEnabled => this.VariableManager != null && this.VariableManager.IsConnected;
 
-        public override void Execute() => this.VariableManager?.SetMainConnection((IVaVariableAccessor)null);
+        public override void Execute() => this.Connect(null);
     }
 
     /// <summary>Shows the variable in the host's variable browser.</summary>
@@ -224,8 +244,17 @@ namespace torneTec.Visualization.Instruments.Navigator.Commands
         {
         }
 
+        private IVaVariableSelection2 Selection => this.VariableManager?.ConnectionObject?.VarAccessManager?.VariableSelection as IVaVariableSelection2;
+
+        public override bool IsEnabled => this.VariableManager != null && this.VariableManager.IsConnected && this.Selection != null;
+
         public override void Execute()
         {
+            IVaVariableSelection2 selection = this.Selection;
+            var variables = (IVaVariableInfos)this.VariableManager.ConnectionObject.VarAccessManager.CreateInstance(typeof(IVaVariableInfos).GUID);
+            variables.Add(this.VariableManager.GetVariableInfo());
+            selection.ClearGUISelection();
+            selection.SelectVariables(variables, true);
         }
     }
 

@@ -1,6 +1,9 @@
 // Stand-in for the host's navigator search: the search interfaces a node implements, the criteria an instrument declares, and the text matcher. Written from what the XY plotter calls.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
+using torneTec.Visualization.Navigator;
 
 namespace torneTec.Visualization.Searching
 {
@@ -108,5 +111,75 @@ namespace torneTec.Visualization.Searching
         }
 
         public Type[] Criteria { get; }
+    }
+
+    /// <summary>The host's search: walks an instrument's navigator nodes and asks each one for the chosen criterion.</summary>
+    public static class NavigatorSearch
+    {
+        /// <summary>
+        /// The nodes of the instrument that match: criterion is a SearchCriterion type the instrument declares
+        /// (otherwise nothing matches); pattern is used by the text criteria.
+        /// </summary>
+        public static List<INavigatorInfo> Search(InstrumentCore instrument, Type criterion, string pattern = null, bool withRegularExpressions = false)
+        {
+            var result = new List<INavigatorInfo>();
+            var supported = (SupportedSearchCriteriaAttribute)Attribute.GetCustomAttribute(instrument.GetType(), typeof(SupportedSearchCriteriaAttribute));
+            if (supported == null || !supported.Criteria.Contains(criterion))
+            {
+                return result;
+            }
+            if (criterion == typeof(SearchCriterionInstrumentName))
+            {
+                if (SearchHelper.Search(instrument.Name, pattern, withRegularExpressions, true))
+                {
+                    result.Add(instrument.NavigatorInfo);
+                }
+                return result;
+            }
+            Collect(instrument.NavigatorInfo, criterion, pattern, withRegularExpressions, result);
+            return result;
+        }
+
+        private static void Collect(INavigatorInfo info, Type criterion, string pattern, bool regex, List<INavigatorInfo> result)
+        {
+            if (info == null)
+            {
+                return;
+            }
+            if (Matches(info, criterion, pattern, regex))
+            {
+                result.Add(info);
+            }
+            INavigatorInfos children = info.Children;
+            for (int i = 0; children != null && i < children.Count; i++)
+            {
+                Collect(children[i], criterion, pattern, regex, result);
+            }
+        }
+
+        private static bool Matches(INavigatorInfo info, Type criterion, string pattern, bool regex)
+        {
+            if (criterion == typeof(SearchCriterionFullText))
+            {
+                return info is ISearchFullText2 fullText2 ? fullText2.Search(pattern, regex) : info is ISearchFullText fullText && fullText.Search(pattern);
+            }
+            if (criterion == typeof(SearchCriterionVariableName))
+            {
+                return info is ISearchByVariableName2 name2 ? name2.Search(pattern, regex) : info is ISearchByVariableName name && name.Search(pattern);
+            }
+            if (criterion == typeof(SearchCriterionUnconnected))
+            {
+                return info is ISearchByUnconnected unconnected && unconnected.Search();
+            }
+            if (criterion == typeof(SearchCriterionInvalidConnection))
+            {
+                return info is ISearchByInvalidConnection invalid && invalid.Search();
+            }
+            if (criterion == typeof(SearchCriterionUnresolvedMapping))
+            {
+                return info is ISearchByUnresolvedMapping unresolved && unresolved.Search();
+            }
+            return false;
+        }
     }
 }

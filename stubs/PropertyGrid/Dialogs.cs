@@ -126,16 +126,22 @@ namespace torneTec.Visualization.PropertyGrid.Dialogs
             {
                 return value;
             }
-            var attribute = context?.PropertyDescriptor?.Attributes[typeof(ConfigurationCollectionDescriptorAttribute)] as ConfigurationCollectionDescriptorAttribute;
-            var descriptor = attribute != null
-                ? (ConfigurationCollectionDescriptor)Activator.CreateInstance(attribute.DescriptorType, collection)
-                : new ConfigurationCollectionDescriptor(collection);
+            ConfigurationCollectionDescriptor descriptor = CreateDescriptor(context?.PropertyDescriptor, collection);
             string name = context?.PropertyDescriptor?.DisplayName ?? string.Empty;
             using (var dialog = new ConfigurationDialog(name) { Items = descriptor, Caption = name })
             {
                 dialog.ShowDialog();
             }
             return value;
+        }
+
+        /// <summary>The descriptor the dialog edits: the type the property's ConfigurationCollectionDescriptorAttribute names, or the plain one.</summary>
+        public static ConfigurationCollectionDescriptor CreateDescriptor(PropertyDescriptor property, IEnumerable collection)
+        {
+            var attribute = property?.Attributes[typeof(ConfigurationCollectionDescriptorAttribute)] as ConfigurationCollectionDescriptorAttribute;
+            return attribute != null
+                ? (ConfigurationCollectionDescriptor)Activator.CreateInstance(attribute.DescriptorType, collection)
+                : new ConfigurationCollectionDescriptor(collection);
         }
     }
 }

@@ -18,6 +18,7 @@ namespace torneTec.Visualization.Instruments.XChart
         private Rectangle position;
         private int lockCount;
         private bool disposed;
+        private bool visible = true;
 
         [field: NonSerialized]
         public event MouseDownDelegate OnMouseDown;
@@ -25,6 +26,7 @@ namespace torneTec.Visualization.Instruments.XChart
         protected BaseElement(IChartContainer parent, Rectangle position)
         {
             this.position = position;
+            BaseStyle.Owner = this;
             ChartContainer = parent;
             parent?.VisualElements.Add(this);
         }
@@ -32,6 +34,7 @@ namespace torneTec.Visualization.Instruments.XChart
         /// <summary>Only for elements that restore themselves through ISerializable.</summary>
         protected BaseElement()
         {
+            BaseStyle.Owner = this;
         }
 
         public IChartContainer ChartContainer { get; private set; }
@@ -80,7 +83,18 @@ namespace torneTec.Visualization.Instruments.XChart
 
         public bool UseProfileColor { get; set; }
 
-        public bool Visible { get; set; } = true;
+        public bool Visible
+        {
+            get => visible;
+            set
+            {
+                if (visible != value)
+                {
+                    visible = value;
+                    RootContainer?.Invalidate();
+                }
+            }
+        }
 
         public bool UserInputVisible { get; set; } = true;
 
@@ -123,6 +137,77 @@ namespace torneTec.Visualization.Instruments.XChart
         /// <summary>Paints the element; the renderer calls it in z-order.</summary>
         public virtual void Draw(Graphics graphics)
         {
+            DrawFrame(graphics);
+        }
+
+        /// <summary>The size the element wants when the layout asks for its Width or Height.</summary>
+        internal virtual Size GetPreferredSize()
+        {
+            return Position.Size;
+        }
+
+        /// <summary>The elements at the point, topmost first (signals only when asked for).</summary>
+        internal virtual IEnumerable<BaseElement> HitAll(Point point, bool withSignals)
+        {
+            if (Visible && UserInputVisible && Position.Contains(point))
+            {
+                yield return this;
+            }
+        }
+
+        /// <summary>The profile foreground while UseProfileColor is on, else the element's own colour.</summary>
+        protected Color ElementColor(Color own)
+        {
+            return UseProfileColor ? RootContainer?.ColorProfileManager.ForeColor ?? own : own;
+        }
+
+        /// <summary>Back colour, image, border and highlight of BaseStyle.</summary>
+        protected void DrawFrame(Graphics graphics)
+        {
+            Rectangle r = Position;
+            if (r.Width <= 0 || r.Height <= 0)
+            {
+                return;
+            }
+
+            if (BaseStyle.BackColor.A > 0)
+            {
+                using (var brush = new SolidBrush(BaseStyle.BackColor))
+                {
+                    graphics.FillRectangle(brush, r);
+                }
+            }
+
+            ImageStyle image = BaseStyle.Image;
+            Bitmap bitmap = image != null && image.ImageDrawingEnabled ? image.GetBitmap(RootContainer) : null;
+            if (image != null && image.ImageDrawingEnabled && image.UseImageColor)
+            {
+                using (var brush = new SolidBrush(image.ImageColor))
+                {
+                    graphics.FillRectangle(brush, r);
+                }
+            }
+
+            if (bitmap != null)
+            {
+                graphics.DrawImage(bitmap, r);
+            }
+
+            if (BaseStyle.BorderDrawingEnabled && (this is IconElement || this is MatrixContainerElement))
+            {
+                using (var pen = new Pen(BaseStyle.BorderColor))
+                {
+                    graphics.DrawRectangle(pen, r.X, r.Y, r.Width - 1, r.Height - 1);
+                }
+            }
+
+            if (BaseStyle.HighlightingEnabled)
+            {
+                using (var pen = new Pen(BaseStyle.HighlightColor, 3))
+                {
+                    graphics.DrawRectangle(pen, r.X + 1, r.Y + 1, r.Width - 3, r.Height - 3);
+                }
+            }
         }
 
         /// <summary>Mouse wheel over the element; true when handled.</summary>
@@ -156,12 +241,18 @@ namespace torneTec.Visualization.Instruments.XChart
         }
     }
 
+    /// <summary>The image of an element; every change repaints the element.</summary>
     [Serializable]
     public class ImageStyle : IDisposable
     {
         [NonSerialized]
         private Bitmap bitmap;
         private string resourceIdentifier;
+        private bool imageDrawingEnabled;
+        private bool useImageColor;
+        private Color imageColor;
+
+        internal BaseStyle Style { get; set; }
 
         public string ResourceIdentifier
         {
@@ -170,16 +261,17 @@ namespace torneTec.Visualization.Instruments.XChart
             {
                 resourceIdentifier = value;
                 bitmap = null;
+                Changed();
             }
         }
 
-        public bool ImageDrawingEnabled { get; set; }
+        public bool ImageDrawingEnabled { get => imageDrawingEnabled; set => Changed(imageDrawingEnabled = value); }
 
         public int ImageTransparency { get; set; }
 
-        public bool UseImageColor { get; set; }
+        public bool UseImageColor { get => useImageColor; set => Changed(useImageColor = value); }
 
-        public Color ImageColor { get; set; }
+        public Color ImageColor { get => imageColor; set => Changed(imageColor = value); }
 
         public bool IsResourceBitmap { get; set; }
 
@@ -199,22 +291,60 @@ namespace torneTec.Visualization.Instruments.XChart
         {
             bitmap = null;
         }
+
+        private void Changed(object value = null)
+        {
+            Style?.Owner?.Invalidate();
+        }
     }
 
+    /// <summary>Back colour, border, highlight and image of an element; every change repaints the element.</summary>
     [Serializable]
     public class BaseStyle
     {
-        public Color BackColor { get; set; } = Color.Transparent;
+        private Color backColor = Color.Transparent;
+        private bool borderDrawingEnabled = true;
+        private Color borderColor = Color.Gray;
+        private bool highlightingEnabled;
+        private Color highlightColor = Color.FromArgb(180, Color.Tomato);
+        private ImageStyle image;
 
-        public bool BorderDrawingEnabled { get; set; } = true;
+        public BaseStyle()
+        {
+            Image = new ImageStyle();
+        }
 
-        public Color BorderColor { get; set; } = Color.Gray;
+        internal BaseElement Owner { get; set; }
 
-        public bool HighlightingEnabled { get; set; }
+        public Color BackColor { get => backColor; set => Changed(backColor = value); }
 
-        public Color HighlightColor { get; set; } = Color.FromArgb(180, Color.Tomato);
+        public bool BorderDrawingEnabled { get => borderDrawingEnabled; set => Changed(borderDrawingEnabled = value); }
 
-        public ImageStyle Image { get; set; } = new ImageStyle();
+        public Color BorderColor { get => borderColor; set => Changed(borderColor = value); }
+
+        public bool HighlightingEnabled { get => highlightingEnabled; set => Changed(highlightingEnabled = value); }
+
+        public Color HighlightColor { get => highlightColor; set => Changed(highlightColor = value); }
+
+        public ImageStyle Image
+        {
+            get => image;
+            set
+            {
+                image = value;
+                if (value != null)
+                {
+                    value.Style = this;
+                }
+
+                Changed();
+            }
+        }
+
+        private void Changed(object value = null)
+        {
+            Owner?.Invalidate();
+        }
     }
 
     [Serializable]

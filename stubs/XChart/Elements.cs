@@ -46,6 +46,39 @@ namespace torneTec.Visualization.Instruments.XChart
 
         /// <summary>The region under the mouse or drag position; null outside all regions.</summary>
         public IconRegion ActiveRegion { get; set; }
+
+        internal override Size GetPreferredSize() => new Size(16, 16);
+
+        /// <summary>Sets ActiveRegion to the region (polygon of relative points) that contains the point, or null.</summary>
+        internal void UpdateActiveRegion(Point point)
+        {
+            IconRegion found = null;
+            Rectangle r = Position;
+            foreach (IconRegion region in IconRegions)
+            {
+                PointF[] relative = region.RelativeSensitiveRegionPoints;
+                if (relative == null || relative.Length < 3 || r.Width <= 0 || r.Height <= 0)
+                {
+                    continue;
+                }
+
+                using (var path = new System.Drawing.Drawing2D.GraphicsPath())
+                {
+                    path.AddPolygon(Array.ConvertAll(relative, p => new PointF(r.Left + p.X * r.Width, r.Top + p.Y * r.Height)));
+                    if (path.IsVisible(point))
+                    {
+                        found = region;
+                        break;
+                    }
+                }
+            }
+
+            if (ActiveRegion != found)
+            {
+                ActiveRegion = found;
+                Invalidate();
+            }
+        }
     }
 
     /// <summary>A piece of text.</summary>
@@ -81,13 +114,29 @@ namespace torneTec.Visualization.Instruments.XChart
 
         public string ToolTipText { get; set; }
 
+        internal override Size GetPreferredSize() => NeededSize;
+
+        public override void Draw(Graphics graphics)
+        {
+            if (AutoSizeEnabled && Position.Size != NeededSize)
+            {
+                Position = new Rectangle(Position.Location, NeededSize);
+            }
+
+            DrawFrame(graphics);
+            using (var brush = new SolidBrush(ElementColor(TextColor)))
+            {
+                graphics.DrawString(text, Font ?? Control.DefaultFont, brush, Position.Left + Margin, Position.Top + Margin);
+            }
+        }
+
         /// <summary>The size the text needs with the current font and margin.</summary>
         public Size NeededSize
         {
             get
             {
-                Size size = TextRenderer.MeasureText(text, Font ?? Control.DefaultFont);
-                return new Size(size.Width + 2 * Margin, size.Height + 2 * Margin);
+                SizeF size = ChartLayout.MeasureGraphics.MeasureString(text.Length > 0 ? text : " ", Font ?? Control.DefaultFont);
+                return new Size((int)Math.Ceiling(size.Width) + 2 * Margin, (int)Math.Ceiling(size.Height) + 2 * Margin);
             }
         }
     }
@@ -169,6 +218,34 @@ namespace torneTec.Visualization.Instruments.XChart
             yAxisPosition = yValue;
             SetPixelPosition((int)Math.Round(xPos), (int)Math.Round(yPos));
             OnAxisElementChanged?.Invoke(xValue, yValue, (int)Math.Round(xPos), (int)Math.Round(yPos), new PointD(xValue, yValue), mousePoint);
+        }
+
+        /// <summary>A ring of the element's size, then the image over it.</summary>
+        public override void Draw(Graphics graphics)
+        {
+            Rectangle r = Position;
+            using (var pen = new Pen(ElementColor(Color.DarkOrange), 2))
+            {
+                graphics.DrawEllipse(pen, r.X + 1, r.Y + 1, r.Width - 2, r.Height - 2);
+            }
+
+            DrawFrame(graphics);
+        }
+
+        /// <summary>Follows the axes after a layout or range change (reported like any other move).</summary>
+        internal void FollowAxes()
+        {
+            if (XAxis == null || YAxis == null)
+            {
+                return;
+            }
+
+            int xPixel = (int)Math.Round(Math.Max(-100000, Math.Min(100000, XAxis.AxisPositionToPixelPosition(xAxisPosition))));
+            int yPixel = (int)Math.Round(Math.Max(-100000, Math.Min(100000, YAxis.AxisPositionToPixelPosition(yAxisPosition))));
+            if (Position.X != xPixel - ElementSize.Width / 2 || Position.Y != yPixel - ElementSize.Height / 2)
+            {
+                UpdatePosition();
+            }
         }
 
         /// <summary>Places the element at its axis position and reports the change.</summary>

@@ -44,6 +44,10 @@ namespace torneTec.Visualization.Instruments.XChart
         [NonSerialized]
         private SourceBufferAdapter sourceBufferAdapter;
         private bool enabled = true;
+        private SignalPointStyle pointStyle;
+        private SignalLineStyle lineStyle = SignalLineStyle.Straight;
+        private int lineWidth = 1;
+        private int pointSize = 3;
 
         [field: NonSerialized]
         public event SignalDataChangedDelegate SignalDataChanged;
@@ -82,13 +86,13 @@ namespace torneTec.Visualization.Instruments.XChart
 
         public SignalStatistics Statistics { get; } = new SignalStatistics();
 
-        public SignalPointStyle PointStyle { get; set; }
+        public SignalPointStyle PointStyle { get => pointStyle; set => Restyle(ref pointStyle, value); }
 
-        public SignalLineStyle LineStyle { get; set; } = SignalLineStyle.Straight;
+        public SignalLineStyle LineStyle { get => lineStyle; set => Restyle(ref lineStyle, value); }
 
-        public int LineWidth { get; set; } = 1;
+        public int LineWidth { get => lineWidth; set => Restyle(ref lineWidth, value); }
 
-        public int PointSize { get; set; } = 3;
+        public int PointSize { get => pointSize; set => Restyle(ref pointSize, value); }
 
         public bool MultiSamplingEnabled { get; set; }
 
@@ -154,6 +158,14 @@ namespace torneTec.Visualization.Instruments.XChart
 
             Statistics.NumberOfPoints = xValues.Count;
             Statistics.IndexOfLastSourceBufferItem = Statistics.IndexOfFirstSourceBufferItem + xValues.Count - 1;
+            foreach (ChartAxis axis in new[] { XAxis, YAxis })
+            {
+                if (axis != null && axis.AutoScalingModeEnabled)
+                {
+                    axis.AutoScale(false);
+                }
+            }
+
             Invalidate();
             SignalDataChanged?.Invoke();
         }
@@ -205,6 +217,81 @@ namespace torneTec.Visualization.Instruments.XChart
 
             return best;
         }
+
+        /// <summary>The points as a polyline (broken at invalid values) and the point symbols, mapped through the two axes.</summary>
+        public override void Draw(Graphics graphics)
+        {
+            Color color = ElementColor(Color);
+            using (var pen = new Pen(color, Math.Max(1, LineWidth)))
+            using (var brush = new SolidBrush(color))
+            {
+                var run = new List<PointF>();
+                for (int i = 0; i <= xValues.Count; i++)
+                {
+                    PointD p = i < xValues.Count ? GetPoint(i) : new PointD(double.NaN, double.NaN);
+                    if (double.IsNaN(p.X) || double.IsNaN(p.Y) || double.IsInfinity(p.X) || double.IsInfinity(p.Y))
+                    {
+                        if (LineStyle != SignalLineStyle.None && run.Count > 1)
+                        {
+                            graphics.DrawLines(pen, run.ToArray());
+                        }
+
+                        run.Clear();
+                        continue;
+                    }
+
+                    var pixel = new PointF(Clamp(XAxis.AxisPositionToPixelPosition(p.X)), Clamp(YAxis.AxisPositionToPixelPosition(p.Y)));
+                    run.Add(pixel);
+                    if (PointStyle != SignalPointStyle.None)
+                    {
+                        DrawPoint(graphics, pen, brush, pixel);
+                    }
+                }
+            }
+        }
+
+        private void DrawPoint(Graphics graphics, Pen pen, Brush brush, PointF p)
+        {
+            float h = Math.Max(1, PointSize) / 2f + 0.5f;
+            var box = new RectangleF(p.X - h, p.Y - h, 2 * h, 2 * h);
+            PointF[] up = { new PointF(p.X, p.Y - h), new PointF(p.X + h, p.Y + h), new PointF(p.X - h, p.Y + h) };
+            PointF[] down = { new PointF(p.X - h, p.Y - h), new PointF(p.X + h, p.Y - h), new PointF(p.X, p.Y + h) };
+            PointF[] diamond = { new PointF(p.X, p.Y - h), new PointF(p.X + h, p.Y), new PointF(p.X, p.Y + h), new PointF(p.X - h, p.Y) };
+            switch (PointStyle)
+            {
+                case SignalPointStyle.Dotted: graphics.FillRectangle(brush, p.X - 0.5f, p.Y - 0.5f, 1.5f, 1.5f); break;
+                case SignalPointStyle.TriangleUp: graphics.FillPolygon(brush, up); break;
+                case SignalPointStyle.TriangleDown: graphics.FillPolygon(brush, down); break;
+                case SignalPointStyle.Diamond: graphics.FillPolygon(brush, diamond); break;
+                case SignalPointStyle.OpenTriangleUp: graphics.DrawPolygon(pen, up); break;
+                case SignalPointStyle.OpenTriangleDown: graphics.DrawPolygon(pen, down); break;
+                case SignalPointStyle.OpenDiamond: graphics.DrawPolygon(pen, diamond); break;
+                case SignalPointStyle.Circle: graphics.FillEllipse(brush, box); break;
+                case SignalPointStyle.Square: graphics.FillRectangle(brush, box); break;
+                case SignalPointStyle.Cross:
+                    graphics.DrawLine(pen, p.X - h, p.Y, p.X + h, p.Y);
+                    graphics.DrawLine(pen, p.X, p.Y - h, p.X, p.Y + h);
+                    break;
+                case SignalPointStyle.DiagCross:
+                    graphics.DrawLine(pen, p.X - h, p.Y - h, p.X + h, p.Y + h);
+                    graphics.DrawLine(pen, p.X - h, p.Y + h, p.X + h, p.Y - h);
+                    break;
+                case SignalPointStyle.Star:
+                    graphics.DrawLine(pen, p.X - h, p.Y, p.X + h, p.Y);
+                    graphics.DrawLine(pen, p.X, p.Y - h, p.X, p.Y + h);
+                    graphics.DrawLine(pen, p.X - h, p.Y - h, p.X + h, p.Y + h);
+                    graphics.DrawLine(pen, p.X - h, p.Y + h, p.X + h, p.Y - h);
+                    break;
+            }
+        }
+
+        private void Restyle<T>(ref T field, T value)
+        {
+            field = value;
+            Invalidate();
+        }
+
+        private static float Clamp(double pixel) => (float)Math.Max(-100000, Math.Min(100000, pixel));
 
         public override void Dispose()
         {

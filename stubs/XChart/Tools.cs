@@ -65,8 +65,9 @@ namespace torneTec.Visualization.Instruments.XChart
     }
 
     /// <summary>
-    /// Writes a diagnostic text log (and bitmaps) into LogDirectory while LoggingEnabled; otherwise
-    /// every call does nothing.
+    /// Writes a diagnostic text log (and bitmaps) into LogDirectory while LoggingEnabled: the first
+    /// entry after logging was switched on opens a new file (one a log, named by its start time),
+    /// EndLog or Dispose closes it. While logging is off every call does nothing.
     /// </summary>
     public class DataLogWriter : IDisposable
     {
@@ -77,6 +78,9 @@ namespace torneTec.Visualization.Instruments.XChart
         public bool LoggingEnabled { get; set; }
 
         public bool LoggingInProgress => writer != null;
+
+        /// <summary>The file the current (or last) log went to.</summary>
+        public string LogFile { get; private set; }
 
         public bool AddScreenShot { get; set; }
 
@@ -102,18 +106,13 @@ namespace torneTec.Visualization.Instruments.XChart
 
         public void StartLog(string title, string info, int rows, int columns)
         {
-            if (!LoggingEnabled)
-            {
-                return;
-            }
-
             EndLog(string.Empty);
-            Directory.CreateDirectory(LogDirectory);
-            string name = DateTime.Now.ToString("yyyyMMdd_HHmmss_fff", CultureInfo.InvariantCulture) + ".log";
-            writer = new StreamWriter(Path.Combine(LogDirectory, name));
-            writer.WriteLine("# " + title);
-            writer.WriteLine(info);
-            writer.WriteLine("layout " + rows + "x" + columns);
+            if (Writer() != null)
+            {
+                writer.WriteLine("# " + title);
+                writer.WriteLine(info);
+                writer.WriteLine("layout " + rows + "x" + columns);
+            }
         }
 
         public void EndLog(string info)
@@ -128,17 +127,17 @@ namespace torneTec.Visualization.Instruments.XChart
 
         public void AddChart(string title, int row, int column)
         {
-            writer?.WriteLine("## " + title + " [" + row + "," + column + "]");
+            Writer()?.WriteLine("## " + title + " [" + row + "," + column + "]");
         }
 
         public void AddTextInfo(string text)
         {
-            writer?.WriteLine(text);
+            Writer()?.WriteLine(text);
         }
 
         public void AddTextInfo(string text, object value)
         {
-            writer?.WriteLine(text + " " + Convert.ToString(value, CultureInfo.InvariantCulture));
+            Writer()?.WriteLine(text + " " + Convert.ToString(value, CultureInfo.InvariantCulture));
         }
 
         public void AddData(double[] x, double[] y, string color)
@@ -148,7 +147,7 @@ namespace torneTec.Visualization.Instruments.XChart
 
         public void AddData(double[] x, double[] y, string color, SignalPointStyle pointStyle, int pointSize, SignalLineStyle lineStyle, string bitmapKey)
         {
-            if (writer == null || x == null || y == null)
+            if (x == null || y == null || Writer() == null)
             {
                 return;
             }
@@ -158,16 +157,32 @@ namespace torneTec.Visualization.Instruments.XChart
             {
                 writer.WriteLine(x[i].ToString("R", CultureInfo.InvariantCulture) + ";" + y[i].ToString("R", CultureInfo.InvariantCulture));
             }
+
+            writer.Flush();
         }
 
         public void EndChart()
         {
-            writer?.WriteLine();
+            Writer()?.WriteLine();
         }
 
         public void Dispose()
         {
             EndLog(string.Empty);
+        }
+
+        /// <summary>The open log file, opened now if logging is on and none is open; null while logging is off.</summary>
+        private StreamWriter Writer()
+        {
+            if (writer == null && LoggingEnabled)
+            {
+                Directory.CreateDirectory(LogDirectory);
+                string name = DateTime.Now.ToString("yyyyMMdd_HHmmss_fffffff", CultureInfo.InvariantCulture) + ".log";
+                LogFile = Path.Combine(LogDirectory, name);
+                writer = new StreamWriter(LogFile);
+            }
+
+            return LoggingEnabled ? writer : null;
         }
     }
 
@@ -193,6 +208,14 @@ namespace torneTec.Visualization.Instruments.XChart
         }
 
         public TimeSpan LastRenderTime { get; private set; }
+
+        public override void Draw(Graphics graphics)
+        {
+            using (var brush = new SolidBrush(ElementColor(Color.Black)))
+            {
+                graphics.DrawString("Render pass: " + LastRenderTime.TotalMilliseconds.ToString("0.0", CultureInfo.CurrentCulture) + " ms", System.Windows.Forms.Control.DefaultFont, brush, Position.Location);
+            }
+        }
     }
 
     [Serializable]

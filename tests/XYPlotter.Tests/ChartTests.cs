@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using torneTec.Visualization.Instruments.XChart;
+using torneTec.Visualization.Instruments.XYPlotter;
+using Xunit;
+
+/// <summary>The stand-in chart library as the plug-in drives it: scaling, mouse, hit testing, data cursor, logging.</summary>
+public class ChartTests
+{
+    static RenderWindow Window(TestHost host) => (RenderWindow)host.Instrument.ChildWindow;
+
+    static IEnumerable<BaseElement> All(VisualElementCollection elements) =>
+        elements.SelectMany(e => new[] { e }.Concat(e is ContainerElement c ? All(c.VisualElements) : Enumerable.Empty<BaseElement>()));
+
+    static T Element<T>(TestHost host) => All(Window(host).ChartContainer.VisualElements).OfType<T>().First();
+
+    static Point Center(Rectangle r) => new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
+
+    /// <summary>A mouse event as the render window gets it from the system.</summary>
+    static void Mouse(TestHost host, string kind, MouseButtons button, Point p, int clicks = 1) =>
+        typeof(Control).GetMethod("OnMouse" + kind, BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(Window(host), new object[] { new MouseEventArgs(button, clicks, p.X, p.Y, 0) });
+
+    static void Drag(TestHost host, Point from, Point to)
+    {
+        Mouse(host, "Down", MouseButtons.Left, from);
+        Mouse(host, "Move", MouseButtons.Left, to);
+        Mouse(host, "Up", MouseButtons.Left, to);
+    }
+
+    /// <summary>Curve x = 2t, y = sin(2t) for t = 0..1.99 under the given variable prefix.</summary>
+    static TestHost Measured(string prefix)
+    {
+        var host = new TestHost();
+        host.Connect(prefix + "X", prefix + "Y");
+        host.Measure(TestHost.Times(200), (prefix + "X", t => 2 * t), (prefix + "Y", t => Math.Sin(2 * t)));
+        return host;
+    }
+
+    [Fact]
+    public void MeasuredDataScalesTheAxesAndZoomMoveAndRescaleChangeThem()
+    {
+        using (TestHost host = Measured("Scale"))
+        {
+            XYPlot plot = host.Plot;
+            // Percentage scaling: the data range (x 0..3.98) with 10 % margin.
+            Assert.Equal(-0.398, plot.XAxis.Min, 6);
+            Assert.Equal(4.378, plot.XAxis.Max, 6);
+
+            var area = Element<ContainerElementPostProcessing>(host).DataArea;
+            Point a = new Point(area.Left + area.Width / 4, area.Top + area.Height / 4), b = Center(area);
+            Mouse(host, "Down", MouseButtons.Middle, a);
+            Mouse(host, "Up", MouseButtons.Middle, a);
+            Drag(host, a, b);
+            Assert.True(plot.XAxis.Min > 0.5 && plot.XAxis.Max < 2.5 && plot.YAxis.Min > -0.5 && plot.YAxis.Max < 1.2);
+
+            // Middle click back to move mode: a drag to the right shifts the range to the left.
+            Mouse(host, "Down", MouseButtons.Middle, a);
+            Mouse(host, "Up", MouseButtons.Middle, a);
+            double min = plot.XAxis.Min;
+            Drag(host, a, new Point(a.X + 40, a.Y));
+            Assert.True(plot.XAxis.Min < min);
+
+            Mouse(host, "Down", MouseButtons.Left, b, 2);
+            Mouse(host, "Up", MouseButtons.Left, b, 2);
+            Assert.Equal(4.378, plot.XAxis.Max, 6);
+        }
+    }
+
+    [Fact]
+    public void ExtendedScalingOnlyGrowsAndFixedRescalesToItsRange()
+    {
+        using (TestHost host = Measured("Mode"))
+        {
+            XAxis axis = host.Plot.XAxis;
+            axis.ScalingMode = torneTec.Common.Automation.Enums.ScalingModeConstants.vixyAxisScalingModeExtended;
+            Assert.Equal(3.98, axis.Max, 6);
+            host.Measure(TestHost.Times(50), ("ModeX", t => 2 * t + 1), ("ModeY", t => 0));
+            Assert.Equal(0, axis.Min, 6);
+            Assert.Equal(3.98, axis.Max, 6);
+
+            axis.ScalingMode = torneTec.Common.Automation.Enums.ScalingModeConstants.vixyAxisScalingModeFixed;
+            axis.Min = -1;
+            axis.Max = 9;
+            var chartAxis = Element<HorizontalAxis>(host);
+            Point onAxis = Center(chartAxis.Position);
+            Drag(host, onAxis, new Point(onAxis.X + 40, onAxis.Y));
+            Assert.True(chartAxis.MinValue < -1.5);
+            Mouse(host, "Down", MouseButtons.Left, onAxis, 2);
+            Mouse(host, "Up", MouseButtons.Left, onAxis, 2);
+            Assert.Equal(new[] { -1.0, 9.0 }, new[] { chartAxis.MinValue, chartAxis.MaxValue });
+        }
+    }
+
+    [Fact]
+    public void HitTestFindsAxisCurvePlotAndTheIconRegion()
+    {
+        using (TestHost host = Measured("Hit"))
+        {
+            UserInputManager input = Window(host).ChartContainer.UserInputManager;
+            var xAxis = Element<HorizontalAxis>(host);
+            var yAxis = Element<VerticalAxis>(host);
+            Assert.Same(host.Plot.XAxis, input.SearchClientTopElement(Center(xAxis.Position)));
+            Assert.Same(host.Plot.YAxis, input.SearchClientTopElement(Center(yAxis.Position)));
+            var onCurve = new Point((int)xAxis.AxisPositionToPixelPosition(2), (int)yAxis.AxisPositionToPixelPosition(Math.Sin(2)));
+            Assert.Same(host.Plot.Curves.First(), input.SearchClientTopElement(onCurve));
+            var offCurve = new Point((int)xAxis.AxisPositionToPixelPosition(0.5), (int)yAxis.AxisPositionToPixelPosition(-0.8));
+            Assert.Same(host.Plot, input.SearchClientTopElement(offCurve));
+
+            IconElement icon = Element<IconElement>(host);
+            Assert.Same(host.Plot.Curves.First(), input.SearchClientTopElement(new Point(icon.Position.Left + 3, icon.Position.Top + 3)));
+            Assert.Equal("YAxisRegion", icon.ActiveRegion.UniqueName);
+            input.SearchClientTopElement(new Point(icon.Position.Right - 3, icon.Position.Bottom - 3));
+            Assert.Equal("XAxisRegion", icon.ActiveRegion.UniqueName);
+        }
+    }
+
+    [Fact]
+    public void DataCursorReadsTheNearestPointOfTheActiveCurve()
+    {
+        using (TestHost host = Measured("Cursor"))
+        {
+            ChartDataCursor cursor = Element<ContainerElementPostProcessing>(host).DataCursor;
+            Assert.Empty(cursor.Readout);
+            host.Plot.DataCursor.SingleCursorEnabled = true;
+            Assert.Single(cursor.Readout);
+
+            var xAxis = Element<HorizontalAxis>(host);
+            var yAxis = Element<VerticalAxis>(host);
+            Point start = new Point((int)xAxis.AxisPositionToPixelPosition(cursor.Readout[0].X), (int)yAxis.AxisPositionToPixelPosition(cursor.Readout[0].Y));
+            Drag(host, start, new Point((int)xAxis.AxisPositionToPixelPosition(3), (int)yAxis.AxisPositionToPixelPosition(Math.Sin(3))));
+            Assert.Equal(3, cursor.Readout[0].X, 1);
+            Assert.Equal(Math.Sin(3), cursor.Readout[0].Y, 1);
+            Assert.Contains(cursor.InfoLines, line => line.StartsWith("X = "));
+
+            host.Plot.DataCursor.DeltaCursorEnabled = true;
+            Assert.Equal(2, cursor.Readout.Length);
+            Assert.StartsWith("dX = ", cursor.InfoLines.Last());
+        }
+    }
+
+    [Fact]
+    public void CurveLoggingWritesATextFileWhileOn()
+    {
+        using (TestHost host = Measured("Log"))
+        {
+            Action<string> keys = text =>
+            {
+                foreach (Keys key in new[] { Keys.Left }.Concat(text.Select(c => (Keys)c)).Concat(new[] { Keys.Right }))
+                {
+                    typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window(host), new object[] { new KeyEventArgs(key) });
+                }
+            };
+            DateTime start = DateTime.Now.AddSeconds(-1);
+            keys("00001");
+            Assert.EndsWith(".Log", Element<IconElement>(host).ResourceIdentifier);
+            host.Measure(TestHost.Times(10), ("LogX", t => t), ("LogY", t => -t));
+            keys("00001");
+            Assert.DoesNotContain("Log", Element<IconElement>(host).ResourceIdentifier);
+            string[] logs = Directory.GetFiles(Path.Combine(Path.GetTempPath(), "XChartDataLog"), "*.log")
+                .Where(f => File.GetLastWriteTime(f) >= start).Select(File.ReadAllText).ToArray();
+            Assert.Contains(logs, log => log.Contains("0.05;-0.05"));
+        }
+    }
+}
