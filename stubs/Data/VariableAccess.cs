@@ -80,6 +80,12 @@ namespace torneTec.Common.VariableAccessLib
         void Add(IVaVariableInfo variableInfo);
     }
 
+    /// <summary>A variable that stands for another one (a mapping), resolved while that variable exists.</summary>
+    public interface IVaMappingVariableInfo : IVaVariableInfo
+    {
+        bool IsResolved { get; }
+    }
+
     /// <summary>Serializable form of a variable connection, as automation sees it.</summary>
     public interface IVariablePathSerialization
     {
@@ -189,6 +195,23 @@ namespace torneTec.Common.VariableAccessLib
         public override string ToString() => this.Path;
     }
 
+    /// <summary>A mapping to the variable with the target name; it keeps its own values.</summary>
+    public class MappingVariableInfo : VariableInfo, IVaMappingVariableInfo
+    {
+        private readonly VariableAccessManager manager;
+
+        internal MappingVariableInfo(string name, string targetName, MeasurementPlatform platform, int capacity, VariableAccessManager manager)
+            : base(name, string.Empty, platform, capacity)
+        {
+            this.TargetName = targetName;
+            this.manager = manager;
+        }
+
+        public string TargetName { get; }
+
+        public bool IsResolved => this.manager.FindVariable(this.TargetName) != null;
+    }
+
     /// <summary>The one accessor of a variable: gives its value store and tells about new values.</summary>
     public class VariableAccessor : IVaVariableAccessor, IVaRequestValue
     {
@@ -251,6 +274,14 @@ namespace torneTec.Common.VariableAccessLib
         public VariableInfo AddVariable(string name, string unit = "", int capacity = 0)
         {
             var info = new VariableInfo(name, unit, this.platform, capacity > 0 ? capacity : this.capacity);
+            this.variables.Add(info);
+            return info;
+        }
+
+        /// <summary>Registers a mapping variable that stands for the variable named targetName.</summary>
+        public MappingVariableInfo AddMapping(string name, string targetName)
+        {
+            var info = new MappingVariableInfo(name, targetName, this.platform, this.capacity, this);
             this.variables.Add(info);
             return info;
         }

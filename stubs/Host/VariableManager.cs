@@ -110,11 +110,11 @@ namespace torneTec.Visualization
 
         public bool IsRecordedVariable => false;
 
-        public bool IsMappingVariableInfo => false;
+        public bool IsMappingVariableInfo => this.GetVariableInfo() is IVaMappingVariableInfo;
 
         public bool IsMappingValid => true;
 
-        public bool IsMappingResolvedToVariable => true;
+        public bool IsMappingResolvedToVariable => (this.GetVariableInfo() as IVaMappingVariableInfo)?.IsResolved ?? true;
 
         public string DisplayName => this.GetVariableInfo()?.Name ?? string.Empty;
 

@@ -187,6 +187,9 @@ public class NavigatorTests
             Assert.Empty(Find(typeof(SearchCriterionInvalidConnection)));
             curves[0].XVariable.VariableManager.Enabled = false;
             Assert.Equal(new[] { Node(curves[0].XVariable) }, Find(typeof(SearchCriterionInvalidConnection)));
+            host.AccessManager.AddMapping("NavFindMapped", "NavFindNoSuchTarget");
+            host.Connect("NavFindMapped");
+            Assert.Equal(new[] { Node(curves[1].YVariable) }, Find(typeof(SearchCriterionUnresolvedMapping)));
             Assert.Empty(Find(typeof(SearchCriterionVariableName), "NavFindNoSuchVariable"));
             Assert.Empty(Find(typeof(SearchCriterionFullText), "NavFindNoSuchVariable"));
         }
