@@ -29,8 +29,8 @@ public class AutomationTests
             added.Name = "AutoCurve";
             Assert.Equal(Color.Red.ToArgb(), ((Curve)plotter.Curves.Item(0)).Color.ToArgb());
             Assert.Equal("AutoCurve", ((Curve)plotter.Curves.Item(0)).Name);
-            added.XVariable.MainVariable = host.Variable("AutoX");
-            Assert.Equal("AutoX", ((Curve)added).XVariable.VariableManager.DisplayName);
+            added.XVariable.MainVariable = host.Variable("AutoMainX");
+            Assert.Equal("AutoMainX", ((Curve)added).XVariable.VariableManager.DisplayName);
             added.Remove();
             Assert.Equal(1, plotter.Curves.Count);
 

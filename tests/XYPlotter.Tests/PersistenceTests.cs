@@ -44,7 +44,7 @@ public class PersistenceTests
     {
         using (var host = new TestHost())
         {
-            host.Connect("SaveX", "SaveY");
+            host.Connect("PersSaveX", "PersSaveY");
             host.Plot.Curves.ActiveCurve.Color = Color.Red;
             host.Plot.Curves.ActiveCurve.LineWidth = 3;
             host.Plot.XAxis.ScalingMode = ScalingModeConstants.vixyAxisScalingModeFixed;
@@ -59,7 +59,7 @@ public class PersistenceTests
             Curve copy = plot.Curves.Single();
             Assert.Equal(Color.Red.ToArgb(), copy.Color.ToArgb());
             Assert.Equal(3, copy.LineWidth);
-            Assert.Equal("SaveX", copy.XVariable.VariableManager.DisplayName);
+            Assert.Equal("PersSaveX", copy.XVariable.VariableManager.DisplayName);
             Assert.Equal(ScalingModeConstants.vixyAxisScalingModeFixed, plot.XAxis.ScalingMode);
             Assert.Equal(7, plot.YAxis.Max);
             Assert.False(loaded.GridEnabled);

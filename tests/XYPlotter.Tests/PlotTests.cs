@@ -53,12 +53,12 @@ public class PlotTests
             Assert.Equal(10, x.Max);
 
             Assert.False(y.GetContextMenu(Point.Empty).Items[0].Enabled);
-            host.Connect("ScaleX", "ScaleY");
+            host.Connect("PlotStickX", "PlotStickY");
             host.ToolState.StartMeasurement();
             y.Max = 50;
             host.AccessManager.BeginTransmission();
-            host.AccessManager.Write(host.Variable("ScaleX"), 0, 1);
-            host.AccessManager.Write(host.Variable("ScaleY"), 0, 2);
+            host.AccessManager.Write(host.Variable("PlotStickX"), 0, 1);
+            host.AccessManager.Write(host.Variable("PlotStickY"), 0, 2);
             host.AccessManager.EndTransmission();
             host.ToolState.StopMeasurement();
             Assert.Equal(50, y.Max);
@@ -89,9 +89,9 @@ public class PlotTests
     {
         using (var host = new TestHost())
         {
-            host.Connect("LabelX", "LabelY");
-            Assert.Equal("LabelX", Chart.Single<HorizontalAxis>(host.Instrument).AxisStyle.AnnotationText);
-            Assert.Equal("LabelY", Chart.Single<VerticalAxis>(host.Instrument).AxisStyle.AnnotationText);
+            host.Connect("PlotLabelX", "PlotLabelY");
+            Assert.Equal("PlotLabelX", Chart.Single<HorizontalAxis>(host.Instrument).AxisStyle.AnnotationText);
+            Assert.Equal("PlotLabelY", Chart.Single<VerticalAxis>(host.Instrument).AxisStyle.AnnotationText);
         }
     }
 
@@ -100,8 +100,8 @@ public class PlotTests
     {
         using (var host = new TestHost())
         {
-            host.Connect("ZoomX", "ZoomY");
-            host.Measure(TestHost.Times(100), ("ZoomX", t => t), ("ZoomY", t => 2 * t));
+            host.Connect("PlotZoomX", "PlotZoomY");
+            host.Measure(TestHost.Times(100), ("PlotZoomX", t => t), ("PlotZoomY", t => 2 * t));
             Control window = host.Instrument.ChildWindow;
             var plot = Chart.Elements(host.Instrument).OfType<ContainerElementPostProcessing>().First(e => e.ChartClient == host.Plot);
             Rectangle area = plot.DataArea, axis = Chart.Single<HorizontalAxis>(host.Instrument).Position;
@@ -166,8 +166,8 @@ public class PlotTests
     {
         using (var host = new TestHost())
         {
-            host.Connect("CmdX1", "CmdY1", "CmdX2", "CmdY2");
-            host.Measure(TestHost.Times(10), ("CmdX1", t => t), ("CmdY1", t => t));
+            host.Connect("PlotCmdX1", "PlotCmdY1", "PlotCmdX2", "PlotCmdY2");
+            host.Measure(TestHost.Times(10), ("PlotCmdX1", t => t), ("PlotCmdY1", t => t));
             host.Instrument.Select();
             CurveManager curves = host.Plot.Curves;
             Curve last = curves.ActiveCurve;
