@@ -61,6 +61,8 @@ static class Program
 
         var instrument = new XYPlotterInstrument();
         container.AddInstrument(instrument, new Rectangle(0, 0, 600, 480));
+        // The one instrument of this layout fills the window, and follows it when it is resized.
+        container.Resize += (s, e) => container.SetInstrumentExtent(instrument, container.ClientRectangle);
         navigator.AddRoot(instrument.NavigatorInfo);
         properties.Instrument = instrument;
 
@@ -79,6 +81,7 @@ static class Program
             infos.Add(found[1]);
         }
         instrument.ConnectionObjectInternal.ConnectWithVariables(infos);
+        instrument.UpdateRedBorderState();
 
         // One measurement: every CSV row goes into the value stores in one data transmission.
         var toolState = (InstrumentToolState)ServiceProvider.Instance.GetService<IInstrumentToolState>();

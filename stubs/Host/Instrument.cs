@@ -69,26 +69,35 @@ namespace torneTec.Visualization
 
         public string ToolTip { get; set; }
 
+        [Browsable(false)]
         public string CustomData { get; set; }
 
+        [Browsable(false)]
         public int UniqueID { get; }
 
+        [Browsable(false)]
         public bool IsDeleted { get; private set; }
 
+        [Browsable(false)]
         public virtual bool IsValid => !this.IsDeleted;
 
+        [Browsable(false)]
         public bool IsActive => this.isActive;
 
+        [Browsable(false)]
         public bool IsModified { get; private set; }
 
+        [Browsable(false)]
         public GlobalProperties GlobalProperties { get; }
 
+        [Browsable(false)]
         public bool UseCustomColors
         {
             get => this.GlobalProperties.UseCustomColors;
             set => this.GlobalProperties.UseCustomColors = value;
         }
 
+        [Browsable(false)]
         public bool UseCustomFonts
         {
             get => this.GlobalProperties.UseCustomFonts;
@@ -96,15 +105,19 @@ namespace torneTec.Visualization
         }
 
         /// <summary>The container that hosts this instrument, or null.</summary>
+        [Browsable(false)]
         public InstrumentContainer InstrumentContainer { get; internal set; }
 
         /// <summary>Extent in the container's layout coordinates.</summary>
+        [Browsable(false)]
         public Rectangle Position => this.position;
 
         /// <summary>The instrument's own area, relative to itself.</summary>
+        [Browsable(false)]
         public Rectangle Bounds => new Rectangle(Point.Empty, this.position.Size);
 
         /// <summary>The area inside border and bevel, relative to the instrument.</summary>
+        [Browsable(false)]
         public Rectangle InnerExtent
         {
             get
@@ -115,6 +128,7 @@ namespace torneTec.Visualization
         }
 
         /// <summary>The inner extent in the container's layout coordinates.</summary>
+        [Browsable(false)]
         public Rectangle ClientPosition
         {
             get
@@ -126,8 +140,10 @@ namespace torneTec.Visualization
         }
 
         /// <summary>How far the container window is scrolled (layout = window client + ScrollOffset).</summary>
+        [Browsable(false)]
         public Point ScrollOffset => this.InstrumentContainer?.ScrollOffset ?? Point.Empty;
 
+        [Browsable(false)]
         public Control ChildWindow
         {
             get => this.childWindow;
@@ -150,6 +166,7 @@ namespace torneTec.Visualization
             }
         }
 
+        [Browsable(false)]
         public INavigatorInfo NavigatorInfo => this.navigatorInfo ?? (this.navigatorInfo = this.CreateNavigatorInfo());
 
         public virtual IKeyboardContext KeyboardContext => new KeyboardContextImpl("Instrument", null);
@@ -528,6 +545,7 @@ namespace torneTec.Visualization
         public InstrumentBorder InstrumentBorder { get; } = new InstrumentBorder();
 
         /// <summary>The background made by CreateBackground (first use after the derived constructor).</summary>
+        [Browsable(false)]
         public IBackground Background => this.background ?? (this.background = this.CreateBackground());
 
         internal override int BorderInset => this.InstrumentBorder.Width + this.InstrumentBorder.BevelWidth;
@@ -615,11 +633,14 @@ namespace torneTec.Visualization
             this.connectionObject = info.GetValue<ConnectionObject>("ConnectionObject");
         }
 
+        [Browsable(false)]
         public virtual bool IsConnectionAssignmentSupported => false;
 
         /// <summary>The connection object made by CreateConnectionObject on first use, or the deserialized one.</summary>
+        [Browsable(false)]
         public ConnectionObject ConnectionObjectInternal => this.connectionObject ?? (this.connectionObject = this.CreateConnectionObject());
 
+        [Browsable(false)]
         public ConnectionStateBorder ConnectionStateBorder => this.connectionStateBorder ?? (this.connectionStateBorder = new ConnectionStateBorder(this));
 
         /// <summary>The host's connection assignment mode; the stand-in host has none.</summary>

@@ -97,6 +97,47 @@ public class ChartTests
         }
     }
 
+    /// <summary>The context menus open now (found through the toolstrips WinForms keeps).</summary>
+    static ContextMenuStrip[] OpenMenus() =>
+        ((List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+            .Select(r => r.Target).OfType<ContextMenuStrip>().Where(m => m.Visible).ToArray();
+
+    [Fact]
+    public void StartedInstrumentPaintsItsAxesAndRightClicksOpenTheAxisAndPlotMenus()
+    {
+        using (var host = new TestHost())
+        {
+            host.Form.Show();
+            RenderWindow window = Window(host);
+            var xAxis = Element<HorizontalAxis>(host);
+            var yAxis = Element<VerticalAxis>(host);
+            using (var bitmap = new Bitmap(window.Width, window.Height))
+            {
+                window.DrawToBitmap(bitmap, new Rectangle(Point.Empty, window.Size));
+                bool Dark(int x, int y) => bitmap.GetPixel(x, y).GetBrightness() < 0.3;
+                Assert.All(Enumerable.Range(xAxis.Position.Left + 10, xAxis.Position.Width - 20), x => Assert.True(Dark(x, xAxis.Position.Top)));
+                Assert.All(Enumerable.Range(yAxis.Position.Top + 10, yAxis.Position.Height - 20), y => Assert.True(Dark(yAxis.Position.Right - 1, y)));
+            }
+
+            Point onAxis = Center(xAxis.Position);
+            Cursor.Position = window.PointToScreen(onAxis);
+            Mouse(host, "Down", MouseButtons.Right, onAxis);
+            Mouse(host, "Up", MouseButtons.Right, onAxis);
+            ContextMenuStrip axisMenu = Assert.Single(OpenMenus());
+            Assert.Equal(host.Plot.XAxis.GetContextMenu(onAxis).Items.Cast<ToolStripItem>().Select(i => i.Text), axisMenu.Items.Cast<ToolStripItem>().Select(i => i.Text));
+            axisMenu.Close();
+            Assert.True(host.Container.AllowContextMenu);
+
+            Point inPlot = new Point(onAxis.X, yAxis.Position.Top + 20);
+            Cursor.Position = window.PointToScreen(inPlot);
+            Mouse(host, "Down", MouseButtons.Right, inPlot);
+            Mouse(host, "Up", MouseButtons.Right, inPlot);
+            ContextMenuStrip plotMenu = Assert.Single(OpenMenus());
+            Assert.Superset(new HashSet<string>(host.Plot.GetContextMenu(inPlot).Items.Cast<ToolStripItem>().Select(i => i.Text)), new HashSet<string>(plotMenu.Items.Cast<ToolStripItem>().Select(i => i.Text)));
+            plotMenu.Close();
+        }
+    }
+
     [Fact]
     public void HitTestFindsAxisCurvePlotAndTheIconRegion()
     {

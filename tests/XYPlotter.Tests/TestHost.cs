@@ -43,6 +43,7 @@ sealed class TestHost : IDisposable
             infos.Add(this.Variable(name));
         }
         this.Instrument.ConnectionObjectInternal.ConnectWithVariables(infos);
+        this.Instrument.UpdateRedBorderState();
     }
 
     /// <summary>One measurement, one transmission: writes value(time) of each named variable for each time.</summary>
