@@ -95,6 +95,18 @@ static class Program
         accessManager.EndTransmission();
         toolState.StopMeasurement();
 
+        // The host's time cursor tool is on, and its command bar sends the XY plotter's commands.
+        toolState.SyncCursorEnabled = true;
+        var commandBar = new MenuStrip();
+        var plotterCommands = new ToolStripMenuItem("XY Plotter");
+        foreach (string command in new[] { "RemoveCurve", "EnableCurve", "ActivateNextCurve", "PreviousCurve", "EnableGrid", "EnableCursor", "Rescale" })
+        {
+            plotterCommands.DropDownItems.Add(command, null, (s, e) => container.ExecuteCommand("Visualization.XyPlotter." + command));
+        }
+        commandBar.Items.Add(plotterCommands);
+        form.Controls.Add(commandBar);
+        form.MainMenuStrip = commandBar;
+
         Application.Run(form);
         return 0;
     }

@@ -1153,7 +1153,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         /// <param name="yVariable">YVariable for updating YValueStore</param>
         public void UpdateValueStores(CurveVariable xVariable, CurveVariable yVariable)
         {
-            //update XT-Valuestore when connected
+            //update XT-Valuestore when connected, let go of it when not
             if (xVariable.IsConnected)
             {
                 // Only connected variables are used. A source that is not an IValueStore4 leaves
@@ -1165,8 +1165,12 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                     this.SetSourceBufferXT(variableValue);
                 }
             }
+            else
+            {
+                this.SetSourceBufferXT(null);
+            }
 
-            //update YT-Valuestore when connected
+            //update YT-Valuestore when connected, let go of it when not
             if (yVariable.IsConnected)
             {
                 IValueStore4 variableValue = ((IValueAccessAsObject)yVariable.VariableManager).SourceValue as IValueStore4;
@@ -1175,6 +1179,10 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                 {
                     this.SetSourceBufferYT(variableValue);
                 }
+            }
+            else
+            {
+                this.SetSourceBufferYT(null);
             }
         }
 

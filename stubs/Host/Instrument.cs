@@ -169,6 +169,7 @@ namespace torneTec.Visualization
         [Browsable(false)]
         public INavigatorInfo NavigatorInfo => this.navigatorInfo ?? (this.navigatorInfo = this.CreateNavigatorInfo());
 
+        [Browsable(false)]
         public virtual IKeyboardContext KeyboardContext => new KeyboardContextImpl("Instrument", null);
 
         protected virtual bool IsCopyValueSupported => false;
@@ -540,8 +541,10 @@ namespace torneTec.Visualization
             this.InstrumentBorder.BevelWidth = info.GetInt32("BevelWidth");
         }
 
+        [Browsable(false)]
         public InstrumentColorProvider ColorProvider { get; } = new InstrumentColorProvider();
 
+        [Browsable(false)]
         public InstrumentBorder InstrumentBorder { get; } = new InstrumentBorder();
 
         /// <summary>The background made by CreateBackground (first use after the derived constructor).</summary>

@@ -241,12 +241,16 @@ namespace torneTec.Visualization.Instruments.XChart
         }
     }
 
-    /// <summary>The image of an element; every change repaints the element.</summary>
+    /// <summary>
+    /// The image of an element; every change repaints the element. An embedded image (IsResourceBitmap)
+    /// is kept in the document itself, so it is drawn after loading even without its file.
+    /// </summary>
     [Serializable]
     public class ImageStyle : IDisposable
     {
         [NonSerialized]
         private Bitmap bitmap;
+        private byte[] embeddedImage;
         private string resourceIdentifier;
         private bool imageDrawingEnabled;
         private bool useImageColor;
@@ -261,6 +265,7 @@ namespace torneTec.Visualization.Instruments.XChart
             {
                 resourceIdentifier = value;
                 bitmap = null;
+                embeddedImage = null;
                 Changed();
             }
         }
@@ -278,7 +283,11 @@ namespace torneTec.Visualization.Instruments.XChart
         /// <summary>The image for ResourceIdentifier, resolved once through the container's resource callback.</summary>
         public Bitmap GetBitmap(ChartContainer container)
         {
-            if (bitmap == null && !string.IsNullOrEmpty(resourceIdentifier) && container?.ResourceCallback != null)
+            if (bitmap == null && embeddedImage != null)
+            {
+                bitmap = new Bitmap(new System.IO.MemoryStream(embeddedImage));
+            }
+            else if (bitmap == null && !string.IsNullOrEmpty(resourceIdentifier) && container?.ResourceCallback != null)
             {
                 string id = resourceIdentifier;
                 bitmap = container.ResourceCallback(ref id);
@@ -290,6 +299,21 @@ namespace torneTec.Visualization.Instruments.XChart
         public void Dispose()
         {
             bitmap = null;
+        }
+
+        [OnSerializing]
+        private void OnSerializing(StreamingContext context)
+        {
+            if (!IsResourceBitmap)
+            {
+                embeddedImage = null;
+            }
+            else if (embeddedImage == null && GetBitmap(Style?.Owner?.RootContainer) != null)
+            {
+                var stream = new System.IO.MemoryStream();
+                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                embeddedImage = stream.ToArray();
+            }
         }
 
         private void Changed(object value = null)

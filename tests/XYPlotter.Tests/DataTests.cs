@@ -34,6 +34,11 @@ public class DataTests
             host.AccessManager.Write(host.Variable("Data_X"), 3.0, 5.0);
             host.AccessManager.Write(host.Variable("Data_Y"), 3.0, 6.0);
             Assert.Equal(Expected(times, x, y).Concat(new[] { (5.0, 6.0) }), Points(curve));
+
+            // With its Y variable taken away the curve shows "Y not defined" and no points.
+            curve.YVariable.Connect(null);
+            Assert.Empty(Points(curve));
+            Assert.EndsWith(".XYSymbolYNotDefined", curve.IconElement.ResourceIdentifier);
         }
     }
 

@@ -72,7 +72,18 @@ public class PersistenceTests
             Assert.Equal(loaded.ChildWindow.ClientRectangle, background.Position);
             Picture(loaded).PicturePath += ".missing.png";
             Assert.DoesNotContain(background, Chart.Of(loaded).VisualElements);
+
+            // An embedded picture is kept in the document: it is drawn after loading without its file.
+            Picture(loaded).PicturePath = PictureFile();
+            Picture(loaded).Embedded = true;
+            var stream = new MemoryStream();
+            host.Container.SaveInstrument(loaded, stream);
+            File.Delete(Picture(loaded).PicturePath);
+            stream.Position = 0;
+            XYPlotterInstrument embedded = (XYPlotterInstrument)host.Container.LoadInstrument(stream);
+            Assert.NotNull(Chart.Of(embedded).VisualElements.First().BaseStyle.Image.GetBitmap(Chart.Of(embedded)));
             host.Container.RemoveInstrument(loaded);
+            host.Container.RemoveInstrument(embedded);
         }
     }
 
