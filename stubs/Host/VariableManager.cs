@@ -333,7 +333,10 @@ namespace torneTec.Visualization
         {
             using (var form = new Form { Text = this.DisplayName, Width = 400, Height = 400, StartPosition = FormStartPosition.CenterParent })
             {
+                var close = new Button { Text = "Close", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
                 form.Controls.Add(new System.Windows.Forms.PropertyGrid { Dock = DockStyle.Fill, SelectedObject = this.VariableManagerPropertyAccess });
+                form.Controls.Add(close);
+                form.AcceptButton = form.CancelButton = close;
                 form.ShowDialog();
             }
         }

@@ -555,13 +555,19 @@ namespace torneTec.Visualization.Instruments.XChart
             }
         }
 
-        public bool InfoElementCaptionEnabled { get; set; }
+        public bool InfoElementCaptionEnabled { get => infoElementCaptionEnabled; set => Changed(infoElementCaptionEnabled = value); }
 
-        public bool LimitToAxisRange { get; set; }
+        public bool LimitToAxisRange { get => limitToAxisRange; set => Changed(limitToAxisRange = value); }
 
         public bool StickOnCurve { get; set; }
 
-        public DataCursorInfoType DataCursorInfoType { get; set; }
+        public DataCursorInfoType DataCursorInfoType { get => dataCursorInfoType; set => Changed(dataCursorInfoType = value); }
+
+        private bool infoElementCaptionEnabled;
+        private bool limitToAxisRange;
+        private DataCursorInfoType dataCursorInfoType;
+
+        private void Changed(object value) => Invalidate();
 
         private ContainerElementPostProcessing Plot => ChartContainer as ContainerElementPostProcessing;
 
