@@ -61,6 +61,7 @@ static class Program
 
         var instrument = new XYPlotterInstrument();
         container.AddInstrument(instrument, new Rectangle(0, 0, 600, 480));
+        instrument.Select();
         // The one instrument of this layout fills the window, and follows it when it is resized.
         container.Resize += (s, e) => container.SetInstrumentExtent(instrument, container.ClientRectangle);
         navigator.AddRoot(instrument.NavigatorInfo);
@@ -85,15 +86,20 @@ static class Program
 
         // One measurement: every CSV row goes into the value stores in one data transmission.
         var toolState = (InstrumentToolState)ServiceProvider.Instance.GetService<IInstrumentToolState>();
-        toolState.StartMeasurement();
-        accessManager.BeginTransmission();
-        foreach (string line in lines.Skip(1))
+        Action measure = () =>
         {
-            double[] cells = line.Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-            accessManager.WriteRow(cells[0], cells.Skip(1).ToArray());
-        }
-        accessManager.EndTransmission();
-        toolState.StopMeasurement();
+            accessManager.ClearValues();
+            toolState.StartMeasurement();
+            accessManager.BeginTransmission();
+            foreach (string line in lines.Skip(1))
+            {
+                double[] cells = line.Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+                accessManager.WriteRow(cells[0], cells.Skip(1).ToArray());
+            }
+            accessManager.EndTransmission();
+            toolState.StopMeasurement();
+        };
+        measure();
 
         // The host's time cursor tool is on, and its command bar sends the XY plotter's commands.
         toolState.SyncCursorEnabled = true;
@@ -104,6 +110,8 @@ static class Program
             plotterCommands.DropDownItems.Add(command, null, (s, e) => container.ExecuteCommand("Visualization.XyPlotter." + command));
         }
         commandBar.Items.Add(plotterCommands);
+        // The host's measurement control runs the file's measurement again.
+        commandBar.Items.Add(new ToolStripMenuItem("Measurement", null, new ToolStripMenuItem("Start", null, (s, e) => measure())));
         form.Controls.Add(commandBar);
         form.MainMenuStrip = commandBar;
 

@@ -157,10 +157,14 @@ namespace torneTec.Common.Automation.Enums
         vixyTicFormatEngineering
     }
 
+    // As TicFormatConstants: each key is its own display text.
     public enum ScalingModeConstants
     {
+        [LocalizableEnumDescription("Fixed", null, null)]
         vixyAxisScalingModeFixed,
+        [LocalizableEnumDescription("Extended", null, null)]
         vixyAxisScalingModeExtended,
+        [LocalizableEnumDescription("Auto", null, null)]
         vixyAxisScalingModeAuto
     }
 

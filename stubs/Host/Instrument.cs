@@ -90,14 +90,12 @@ namespace torneTec.Visualization
         [Browsable(false)]
         public GlobalProperties GlobalProperties { get; }
 
-        [Browsable(false)]
         public bool UseCustomColors
         {
             get => this.GlobalProperties.UseCustomColors;
             set => this.GlobalProperties.UseCustomColors = value;
         }
 
-        [Browsable(false)]
         public bool UseCustomFonts
         {
             get => this.GlobalProperties.UseCustomFonts;
@@ -548,7 +546,7 @@ namespace torneTec.Visualization
         public InstrumentBorder InstrumentBorder { get; } = new InstrumentBorder();
 
         /// <summary>The background made by CreateBackground (first use after the derived constructor).</summary>
-        [Browsable(false)]
+        [TypeConverter(typeof(ExpandableObjectConverter))]
         public IBackground Background => this.background ?? (this.background = this.CreateBackground());
 
         internal override int BorderInset => this.InstrumentBorder.Width + this.InstrumentBorder.BevelWidth;

@@ -170,6 +170,31 @@ public class NavigatorTests
     }
 
     [Fact]
+    public void PropertyGridShowsAndTakesTheEnumTexts()
+    {
+        using (var host = new TestHost())
+        using (var grid = new PropertyPanel())
+        {
+            host.Form.Controls.Add(grid);
+            grid.Instrument = host.Instrument;
+            host.Instrument.SetSelectedElement(host.Plot.YAxis);
+            foreach ((GridItem item, string[] texts, int pick) in new[]
+            {
+                (grid.FindItem("SelectedElement", "ScalingMode"), new[] { "Fixed", "Extended", "Auto" }, 0),
+                (grid.FindItem("LayoutSettings", "CurveSymbolMode"), new[] { Text("Enum_CurveSymbolMode_IconsOnly"), Text("Enum_CurveSymbolMode_Legend") }, 1),
+            })
+            {
+                TypeConverter converter = item.PropertyDescriptor.Converter;
+                Assert.Equal(texts, converter.GetStandardValues().Cast<object>().Select(converter.ConvertToString));
+                Assert.Contains(converter.ConvertToString(item.Value), texts);
+                item.PropertyDescriptor.SetValue(item.Parent.Value, converter.ConvertFromString(texts[pick]));
+            }
+            Assert.Equal(torneTec.Common.Automation.Enums.ScalingModeConstants.vixyAxisScalingModeFixed, host.Plot.YAxis.ScalingMode);
+            Assert.Equal(CurveSymbolMode.Legend, host.Instrument.LayoutSettings.CurveSymbolMode);
+        }
+    }
+
+    [Fact]
     public void SearchFindsCurvesAndVariablesByEachCriterion()
     {
         using (var host = new TestHost())
