@@ -78,6 +78,21 @@ namespace torneTec.Visualization.PropertyGrid
             base.Dispose(disposing);
         }
 
+        /// <summary>
+        /// A value edited under UseCustomSettings(name) is a custom setting: the object's switch of that name
+        /// is turned on, so the edited value is the one used.
+        /// </summary>
+        protected override void OnPropertyValueChanged(PropertyValueChangedEventArgs e)
+        {
+            var custom = (UseCustomSettingsAttribute)e.ChangedItem?.PropertyDescriptor?.Attributes[typeof(UseCustomSettingsAttribute)];
+            object owner = e.ChangedItem?.Parent?.Value ?? this.SelectedObject;
+            if (custom != null && owner != null)
+            {
+                TypeDescriptor.GetProperties(owner)[custom.PropertyName]?.SetValue(owner, true);
+            }
+            base.OnPropertyValueChanged(e);
+        }
+
         // Searches below the categories too.
         private static GridItem FindChild(GridItem parent, string name)
         {
