@@ -40,7 +40,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                 return;
             }
 
-            if (e.KeyCode == Keys.Right)
+            if (e.KeyCode == Keys.Right && this.loggingInProcess)
             {
                 // Right runs the function for the buffered code and ends recording; the Right key
                 // itself is not stored because recording is switched off first.

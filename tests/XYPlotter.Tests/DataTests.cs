@@ -87,6 +87,8 @@ public class DataTests
             Func<string, double> row = name => double.Parse(host.Plot.StatisticView.InfoTable.Rows.Single(r => r.Name == name).Value.Text, CultureInfo.CurrentCulture);
 
             typeCode();
+            // A later Right arrow alone is no code: the view stays.
+            keyDown.Invoke(host.Instrument.ChildWindow, new object[] { new KeyEventArgs(Keys.Right) });
             Assert.Equal((-0.49, 0.0, 0.51, 1.0, 50.0), (row("XMin"), row("XMax"), row("YMin"), row("YMax"), row("N")));
             host.Instrument.Select();
             host.Container.ExecuteCommand("Visualization.XyPlotter.PreviousCurve");
