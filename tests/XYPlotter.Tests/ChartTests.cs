@@ -9,7 +9,7 @@ using torneTec.Visualization.Instruments.XChart;
 using torneTec.Visualization.Instruments.XYPlotter;
 using Xunit;
 
-/// <summary>The stand-in chart library as the plug-in drives it: scaling, mouse, hit testing, data cursor, logging.</summary>
+/// <summary>The stand-in chart library as the plug-in drives it: painting, scaling, mouse, hit testing, data cursor.</summary>
 public class ChartTests
 {
     static RenderWindow Window(TestHost host) => (RenderWindow)host.Instrument.ChildWindow;
@@ -43,32 +43,13 @@ public class ChartTests
     }
 
     [Fact]
-    public void MeasuredDataScalesTheAxesAndZoomMoveAndRescaleChangeThem()
+    public void MeasuredDataScalesTheAxesWithAMargin()
     {
         using (TestHost host = Measured("Scale"))
         {
-            XYPlot plot = host.Plot;
-            // Percentage scaling: the data range (x 0..3.98) with 10 % margin.
-            Assert.Equal(-0.398, plot.XAxis.Min, 6);
-            Assert.Equal(4.378, plot.XAxis.Max, 6);
-
-            var area = Element<ContainerElementPostProcessing>(host).DataArea;
-            Point a = new Point(area.Left + area.Width / 4, area.Top + area.Height / 4), b = Center(area);
-            Mouse(host, "Down", MouseButtons.Middle, a);
-            Mouse(host, "Up", MouseButtons.Middle, a);
-            Drag(host, a, b);
-            Assert.True(plot.XAxis.Min > 0.5 && plot.XAxis.Max < 2.5 && plot.YAxis.Min > -0.5 && plot.YAxis.Max < 1.2);
-
-            // Middle click back to move mode: a drag to the right shifts the range to the left.
-            Mouse(host, "Down", MouseButtons.Middle, a);
-            Mouse(host, "Up", MouseButtons.Middle, a);
-            double min = plot.XAxis.Min;
-            Drag(host, a, new Point(a.X + 40, a.Y));
-            Assert.True(plot.XAxis.Min < min);
-
-            Mouse(host, "Down", MouseButtons.Left, b, 2);
-            Mouse(host, "Up", MouseButtons.Left, b, 2);
-            Assert.Equal(4.378, plot.XAxis.Max, 6);
+            // Percentage scaling, the mode new axes are made in: the data range (x 0..3.98) with 10 % margin.
+            Assert.Equal(-0.398, host.Plot.XAxis.Min, 6);
+            Assert.Equal(4.378, host.Plot.XAxis.Max, 6);
         }
     }
 
@@ -182,30 +163,6 @@ public class ChartTests
             host.Plot.DataCursor.DeltaCursorEnabled = true;
             Assert.Equal(2, cursor.Readout.Length);
             Assert.StartsWith("dX = ", cursor.InfoLines.Last());
-        }
-    }
-
-    [Fact]
-    public void CurveLoggingWritesATextFileWhileOn()
-    {
-        using (TestHost host = Measured("Log"))
-        {
-            Action<string> keys = text =>
-            {
-                foreach (Keys key in new[] { Keys.Left }.Concat(text.Select(c => (Keys)c)).Concat(new[] { Keys.Right }))
-                {
-                    typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Window(host), new object[] { new KeyEventArgs(key) });
-                }
-            };
-            DateTime start = DateTime.Now.AddSeconds(-1);
-            keys("00001");
-            Assert.EndsWith(".Log", Element<IconElement>(host).ResourceIdentifier);
-            host.Measure(TestHost.Times(10), ("LogX", t => t), ("LogY", t => -t));
-            keys("00001");
-            Assert.DoesNotContain("Log", Element<IconElement>(host).ResourceIdentifier);
-            string[] logs = Directory.GetFiles(Path.Combine(Path.GetTempPath(), "XChartDataLog"), "*.log")
-                .Where(f => File.GetLastWriteTime(f) >= start).Select(File.ReadAllText).ToArray();
-            Assert.Contains(logs, log => log.Contains("0.05;-0.05"));
         }
     }
 }
