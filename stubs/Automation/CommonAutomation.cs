@@ -96,31 +96,15 @@ namespace torneTec.Common.Automation
             => Call((Delegate)method, arg1, arg2, arg3, arg4);
     }
 
-    // Marks the current thread as running an automation call for the lifetime of the scope.
+    // Marks an automation call for the lifetime of the scope; nothing in the stand-in host asks for the mark.
     public sealed class AutomationFlag : IDisposable
     {
-        [ThreadStatic]
-        private static int depth;
-        private bool active;
-
         public AutomationFlag(bool flag)
         {
-            active = flag;
-            if (active)
-            {
-                depth++;
-            }
         }
-
-        public static bool IsSet => depth > 0;
 
         public void Dispose()
         {
-            if (active)
-            {
-                active = false;
-                depth--;
-            }
         }
     }
 

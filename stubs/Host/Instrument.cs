@@ -319,8 +319,6 @@ namespace torneTec.Visualization
 
         internal bool HostCommandMessage(string message) => this.HandleCommandMessage(message);
 
-        internal void HostRedraw() => this.PerformInvalidation();
-
         internal void SetActive(bool active)
         {
             if (this.isActive != active)
@@ -518,8 +516,6 @@ namespace torneTec.Visualization
         event IInstrumentCoreUserInputEvents_MouseWheel_EventHandler IViInstrumentCoreUserInputEvents.MouseWheel { add => this.mouseWheel += value; remove => this.mouseWheel -= value; }
 
         internal void RaiseMouseHover() => this.mouseHover?.Invoke();
-
-        internal void RaiseCustomPropertyChanged(string name) => this.customPropertyChanged?.Invoke(name);
     }
 
     /// <summary>Instrument with border, background, colours and z-order.</summary>

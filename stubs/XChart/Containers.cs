@@ -312,10 +312,6 @@ namespace torneTec.Visualization.Instruments.XChart
             set => Resize(columnSizes, value);
         }
 
-        public IReadOnlyList<CellSize> RowSizes => rowSizes;
-
-        public IReadOnlyList<CellSize> ColumnSizes => columnSizes;
-
         public void SetColumnSize(int column, CellSizeSettings setting, int size, AlignmentConstants alignment)
         {
             columnSizes[column] = new CellSize { Setting = setting, Size = size, Alignment = alignment };
@@ -333,12 +329,6 @@ namespace torneTec.Visualization.Instruments.XChart
             cells.RemoveAll(c => c.Element == element || (c.Row == row && c.Column == column));
             cells.Add(new Cell { Element = element, Row = row, Column = column });
             Invalidate();
-        }
-
-        /// <summary>The element in a cell, or null.</summary>
-        public BaseElement GetCell(int row, int column)
-        {
-            return cells.FirstOrDefault(c => c.Row == row && c.Column == column)?.Element;
         }
 
         /// <summary>The row of the element, or -1 when it is not in the matrix.</summary>
