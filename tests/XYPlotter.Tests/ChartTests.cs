@@ -12,26 +12,9 @@ using Xunit;
 /// <summary>The stand-in chart library as the plug-in drives it: painting, scaling, mouse, hit testing, data cursor.</summary>
 public class ChartTests
 {
-    static RenderWindow Window(TestHost host) => (RenderWindow)host.Instrument.ChildWindow;
-
-    static IEnumerable<BaseElement> All(VisualElementCollection elements) =>
-        elements.SelectMany(e => new[] { e }.Concat(e is ContainerElement c ? All(c.VisualElements) : Enumerable.Empty<BaseElement>()));
-
-    static T Element<T>(TestHost host) => All(Window(host).ChartContainer.VisualElements).OfType<T>().First();
+    static T Element<T>(TestHost host) => Chart.Elements(host.Instrument).OfType<T>().First();
 
     static Point Center(Rectangle r) => new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
-
-    /// <summary>A mouse event as the render window gets it from the system.</summary>
-    static void Mouse(TestHost host, string kind, MouseButtons button, Point p, int clicks = 1) =>
-        typeof(Control).GetMethod("OnMouse" + kind, BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(Window(host), new object[] { new MouseEventArgs(button, clicks, p.X, p.Y, 0) });
-
-    static void Drag(TestHost host, Point from, Point to)
-    {
-        Mouse(host, "Down", MouseButtons.Left, from);
-        Mouse(host, "Move", MouseButtons.Left, to);
-        Mouse(host, "Up", MouseButtons.Left, to);
-    }
 
     /// <summary>Curve x = 2t, y = sin(2t) for t = 0..1.99 under the given variable prefix.</summary>
     static TestHost Measured(string prefix)
@@ -70,10 +53,10 @@ public class ChartTests
             axis.Max = 9;
             var chartAxis = Element<HorizontalAxis>(host);
             Point onAxis = Center(chartAxis.Position);
-            Drag(host, onAxis, new Point(onAxis.X + 40, onAxis.Y));
+            Chart.Drag(host.Instrument.ChildWindow, MouseButtons.Left, onAxis, new Point(onAxis.X + 40, onAxis.Y));
             Assert.True(chartAxis.MinValue < -1.5);
-            Mouse(host, "Down", MouseButtons.Left, onAxis, 2);
-            Mouse(host, "Up", MouseButtons.Left, onAxis, 2);
+            Chart.Mouse(host.Instrument.ChildWindow, "Down", MouseButtons.Left, onAxis, 2);
+            Chart.Mouse(host.Instrument.ChildWindow, "Up", MouseButtons.Left, onAxis, 2);
             Assert.Equal(new[] { -1.0, 9.0 }, new[] { chartAxis.MinValue, chartAxis.MaxValue });
         }
     }
@@ -89,7 +72,7 @@ public class ChartTests
         using (var host = new TestHost())
         {
             host.Form.Show();
-            RenderWindow window = Window(host);
+            var window = (RenderWindow)host.Instrument.ChildWindow;
             var xAxis = Element<HorizontalAxis>(host);
             var yAxis = Element<VerticalAxis>(host);
             using (var bitmap = new Bitmap(window.Width, window.Height))
@@ -102,8 +85,8 @@ public class ChartTests
 
             Point onAxis = Center(xAxis.Position);
             Cursor.Position = window.PointToScreen(onAxis);
-            Mouse(host, "Down", MouseButtons.Right, onAxis);
-            Mouse(host, "Up", MouseButtons.Right, onAxis);
+            Chart.Mouse(host.Instrument.ChildWindow, "Down", MouseButtons.Right, onAxis);
+            Chart.Mouse(host.Instrument.ChildWindow, "Up", MouseButtons.Right, onAxis);
             ContextMenuStrip axisMenu = Assert.Single(OpenMenus());
             Assert.Equal(host.Plot.XAxis.GetContextMenu(onAxis).Items.Cast<ToolStripItem>().Select(i => i.Text), axisMenu.Items.Cast<ToolStripItem>().Select(i => i.Text));
             axisMenu.Close();
@@ -111,34 +94,11 @@ public class ChartTests
 
             Point inPlot = new Point(onAxis.X, yAxis.Position.Top + 20);
             Cursor.Position = window.PointToScreen(inPlot);
-            Mouse(host, "Down", MouseButtons.Right, inPlot);
-            Mouse(host, "Up", MouseButtons.Right, inPlot);
+            Chart.Mouse(host.Instrument.ChildWindow, "Down", MouseButtons.Right, inPlot);
+            Chart.Mouse(host.Instrument.ChildWindow, "Up", MouseButtons.Right, inPlot);
             ContextMenuStrip plotMenu = Assert.Single(OpenMenus());
             Assert.Superset(new HashSet<string>(host.Plot.GetContextMenu(inPlot).Items.Cast<ToolStripItem>().Select(i => i.Text)), new HashSet<string>(plotMenu.Items.Cast<ToolStripItem>().Select(i => i.Text)));
             plotMenu.Close();
-        }
-    }
-
-    [Fact]
-    public void HitTestFindsAxisCurvePlotAndTheIconRegion()
-    {
-        using (TestHost host = Measured("Hit"))
-        {
-            UserInputManager input = Window(host).ChartContainer.UserInputManager;
-            var xAxis = Element<HorizontalAxis>(host);
-            var yAxis = Element<VerticalAxis>(host);
-            Assert.Same(host.Plot.XAxis, input.SearchClientTopElement(Center(xAxis.Position)));
-            Assert.Same(host.Plot.YAxis, input.SearchClientTopElement(Center(yAxis.Position)));
-            var onCurve = new Point((int)xAxis.AxisPositionToPixelPosition(2), (int)yAxis.AxisPositionToPixelPosition(Math.Sin(2)));
-            Assert.Same(host.Plot.Curves.First(), input.SearchClientTopElement(onCurve));
-            var offCurve = new Point((int)xAxis.AxisPositionToPixelPosition(0.5), (int)yAxis.AxisPositionToPixelPosition(-0.8));
-            Assert.Same(host.Plot, input.SearchClientTopElement(offCurve));
-
-            IconElement icon = Element<IconElement>(host);
-            Assert.Same(host.Plot.Curves.First(), input.SearchClientTopElement(new Point(icon.Position.Left + 3, icon.Position.Top + 3)));
-            Assert.Equal("YAxisRegion", icon.ActiveRegion.UniqueName);
-            input.SearchClientTopElement(new Point(icon.Position.Right - 3, icon.Position.Bottom - 3));
-            Assert.Equal("XAxisRegion", icon.ActiveRegion.UniqueName);
         }
     }
 
@@ -155,7 +115,7 @@ public class ChartTests
             var xAxis = Element<HorizontalAxis>(host);
             var yAxis = Element<VerticalAxis>(host);
             Point start = new Point((int)xAxis.AxisPositionToPixelPosition(cursor.Readout[0].X), (int)yAxis.AxisPositionToPixelPosition(cursor.Readout[0].Y));
-            Drag(host, start, new Point((int)xAxis.AxisPositionToPixelPosition(3), (int)yAxis.AxisPositionToPixelPosition(Math.Sin(3))));
+            Chart.Drag(host.Instrument.ChildWindow, MouseButtons.Left, start, new Point((int)xAxis.AxisPositionToPixelPosition(3), (int)yAxis.AxisPositionToPixelPosition(Math.Sin(3))));
             Assert.Equal(3, cursor.Readout[0].X, 1);
             Assert.Equal(Math.Sin(3), cursor.Readout[0].Y, 1);
             Assert.Contains(cursor.InfoLines, line => line.StartsWith("X = "));

@@ -11,13 +11,8 @@ using Xunit;
 
 public class CurveTests
 {
-    static ChartContainer Chart(TestHost host) => ((RenderWindow)host.Instrument.ChildWindow).ChartContainer;
-
-    static IEnumerable<BaseElement> Elements(VisualElementCollection elements) =>
-        elements.Concat(elements.Signals).SelectMany(e => new[] { e }.Concat(e is ContainerElement c ? Elements(c.VisualElements) : Enumerable.Empty<BaseElement>()));
-
     static T Element<T>(TestHost host, Curve curve) where T : BaseElement =>
-        Elements(Chart(host).VisualElements).OfType<T>().FirstOrDefault(e => e.ChartClient == curve);
+        Chart.Elements(host.Instrument).OfType<T>().FirstOrDefault(e => e.ChartClient == curve);
 
     static ChartSignal Signal(TestHost host, Curve curve) => Element<ChartSignal>(host, curve);
 
@@ -94,7 +89,7 @@ public class CurveTests
             host.Plot.Curves.ActiveCurve.Delete();
             Assert.Null(host.Plot.Curves.ActiveCurve);
             Assert.Null(host.Instrument.SelectedElement);
-            Assert.Empty(Elements(Chart(host).VisualElements).OfType<ChartSignal>());
+            Assert.Empty(Chart.Elements(host.Instrument).OfType<ChartSignal>());
             Assert.Equal(first, host.Plot.Curves.AddCurve().Color);
         }
     }
@@ -176,11 +171,11 @@ public class CurveTests
             host.Container.SetInstrumentActive(host.Instrument, true);
             Curve first = host.Plot.Curves.AddCurve();
             host.Plot.Curves.AddCurve();
-            Chart(host).PerformLayout();
+            Chart.Of(host.Instrument).PerformLayout();
             Rectangle icon = Icon(host, first).Position;
-            Mouse(host, new Point(icon.X + 2, icon.Y + 2), 1);
+            Chart.Drag(host.Instrument.ChildWindow, MouseButtons.Left, new Point(icon.X + 2, icon.Y + 2), new Point(icon.X + 2, icon.Y + 2));
             Assert.Same(first, host.Plot.Curves.ActiveCurve);
-            Mouse(host, new Point(icon.X + 2, icon.Y + 2), 2);
+            Chart.Drag(host.Instrument.ChildWindow, MouseButtons.Left, new Point(icon.X + 2, icon.Y + 2), new Point(icon.X + 2, icon.Y + 2), 2);
             Assert.False(first.Enabled);
 
             Drop(host, "dd_x", new Point(icon.Right - 2, icon.Bottom - 2));
@@ -188,16 +183,6 @@ public class CurveTests
             Drop(host, "dd_y", new Point(icon.X + 2, icon.Y + 2));
             Assert.Equal("dd_y", first.YVariable.VariableManager.MainVariable.GetVariableInfo().Name);
         }
-    }
-
-    /// <summary>Input on the render window, as the window gets it from the user.</summary>
-    static void Input(TestHost host, string handler, System.EventArgs e) =>
-        typeof(Control).GetMethod(handler, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(host.Instrument.ChildWindow, new object[] { e });
-
-    static void Mouse(TestHost host, Point point, int clicks)
-    {
-        Input(host, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, clicks, point.X, point.Y, 0));
-        Input(host, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, clicks, point.X, point.Y, 0));
     }
 
     /// <summary>Drags the variable over the render window point and drops it, as the container does.</summary>
@@ -222,10 +207,10 @@ public class CurveTests
             var log = new System.IO.DirectoryInfo(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "XChartDataLog"));
             for (int run = 0; run < 2; run++)
             {
-                DiagnosticCode(host, "00001");
+                Chart.KeyCode(host.Instrument.ChildWindow, "00001");
                 Assert.EndsWith(".Log", icon.ResourceIdentifier);
                 host.Measure(TestHost.Times(3), ("log_x", t => t), ("log_y", t => t));
-                DiagnosticCode(host, "00001");
+                Chart.KeyCode(host.Instrument.ChildWindow, "00001");
                 Assert.EndsWith(".XYSymbolAllDefined", icon.ResourceIdentifier);
                 Assert.Contains(log.GetFiles("*.log"), f => System.IO.File.ReadAllText(f.FullName).Contains("0.02;0.02"));
             }
@@ -241,7 +226,7 @@ public class CurveTests
             host.Measure(TestHost.Times(5), ("dc_x", t => t), ("dc_y", t => 3 * t));
             host.Instrument.Select();
             host.Container.ExecuteCommand("Visualization.XyPlotter.EnableCursor");
-            ChartDataCursor cursor = Elements(Chart(host).VisualElements).OfType<ChartDataCursor>().Single();
+            ChartDataCursor cursor = Chart.Elements(host.Instrument).OfType<ChartDataCursor>().Single();
             Assert.True(host.Instrument.DataCursor.CursorEnabled && cursor.Enabled);
             PointD point = Assert.Single(cursor.Readout);
             Assert.Equal(3 * point.X, point.Y, 6);
@@ -251,19 +236,10 @@ public class CurveTests
             using (var bitmap = new Bitmap(400, 400))
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
-                Chart(host).Render(graphics);
+                Chart.Of(host.Instrument).Render(graphics);
             }
             host.Instrument.DataCursor.CursorEnabled = false;
             Assert.False(cursor.Enabled);
-        }
-    }
-
-    /// <summary>Types the diagnostic key code: Left, the digits, Right.</summary>
-    static void DiagnosticCode(TestHost host, string code)
-    {
-        foreach (Keys key in new[] { Keys.Left }.Concat(code.Select(c => Keys.D0 + (c - '0'))).Concat(new[] { Keys.Right }))
-        {
-            Input(host, "OnKeyDown", new KeyEventArgs(key));
         }
     }
 }

@@ -76,19 +76,12 @@ public class DataTests
         {
             host.Connect("Stat_X1", "Stat_Y1", "Stat_X2", "Stat_Y2");
             host.Measure(TestHost.Times(50), ("Stat_X1", t => t), ("Stat_Y1", t => t / 2), ("Stat_X2", t => -t), ("Stat_Y2", t => 1 - t));
-            MethodInfo keyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
-            Action typeCode = () =>
-            {
-                foreach (Keys key in new[] { Keys.Left, Keys.D0, Keys.D0, Keys.D0, Keys.D0, Keys.D5, Keys.Right })
-                {
-                    keyDown.Invoke(host.Instrument.ChildWindow, new object[] { new KeyEventArgs(key) });
-                }
-            };
+            Action typeCode = () => Chart.KeyCode(host.Instrument.ChildWindow, "00005");
             Func<string, double> row = name => double.Parse(host.Plot.StatisticView.InfoTable.Rows.Single(r => r.Name == name).Value.Text, CultureInfo.CurrentCulture);
 
             typeCode();
             // A later Right arrow alone is no code: the view stays.
-            keyDown.Invoke(host.Instrument.ChildWindow, new object[] { new KeyEventArgs(Keys.Right) });
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.Instrument.ChildWindow, new object[] { new KeyEventArgs(Keys.Right) });
             Assert.Equal((-0.49, 0.0, 0.51, 1.0, 50.0), (row("XMin"), row("XMax"), row("YMin"), row("YMax"), row("N")));
             host.Instrument.Select();
             host.Container.ExecuteCommand("Visualization.XyPlotter.PreviousCurve");

@@ -10,30 +10,6 @@ using torneTec.Visualization.Instruments.XChart;
 using torneTec.Visualization.Instruments.XYPlotter;
 using Xunit;
 
-/// <summary>The chart elements an instrument draws, nested ones included, and the mouse as its render window gets it.</summary>
-static class Chart
-{
-    public static ChartContainer Of(XYPlotterInstrument instrument) => ((RenderWindow)instrument.ChildWindow).ChartContainer;
-
-    public static IEnumerable<BaseElement> Elements(XYPlotterInstrument instrument) => Flatten(Of(instrument).VisualElements);
-
-    public static T Single<T>(XYPlotterInstrument instrument) => Elements(instrument).OfType<T>().Single();
-
-    static IEnumerable<BaseElement> Flatten(IEnumerable<BaseElement> elements) =>
-        elements.SelectMany(e => new[] { e }.Concat(e is ContainerElement c ? Flatten(c.VisualElements) : new BaseElement[0]));
-
-    public static void Mouse(Control window, string kind, MouseButtons button, Point point, int clicks = 1) =>
-        typeof(Control).GetMethod("OnMouse" + kind, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, new object[] { new MouseEventArgs(button, clicks, point.X, point.Y, 0) });
-
-    public static void Drag(Control window, MouseButtons button, Point from, Point to, int clicks = 1)
-    {
-        Mouse(window, "Down", button, from, clicks);
-        Mouse(window, "Move", button, new Point((from.X + to.X) / 2, (from.Y + to.Y) / 2));
-        Mouse(window, "Move", button, to);
-        Mouse(window, "Up", button, to, clicks);
-    }
-}
-
 public class PlotTests
 {
     static ToolStripMenuItem Item(ToolStrip menu, int index, int subIndex) => (ToolStripMenuItem)((ToolStripMenuItem)menu.Items[index]).DropDownItems[subIndex];

@@ -1,4 +1,7 @@
 using System;
+using torneTec.Visualization.Instruments.XChart;
+using System.Reflection;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -68,5 +71,38 @@ sealed class TestHost : IDisposable
     {
         this.Container.RemoveInstrument(this.Instrument);
         this.Form.Dispose();
+    }
+}
+
+/// <summary>The chart elements an instrument draws, nested ones included, and the mouse and keys as its render window gets them.</summary>
+static class Chart
+{
+    public static ChartContainer Of(XYPlotterInstrument instrument) => ((RenderWindow)instrument.ChildWindow).ChartContainer;
+
+    public static IEnumerable<BaseElement> Elements(XYPlotterInstrument instrument) => Flatten(Of(instrument).VisualElements);
+
+    public static T Single<T>(XYPlotterInstrument instrument) => Elements(instrument).OfType<T>().Single();
+
+    static IEnumerable<BaseElement> Flatten(VisualElementCollection elements) =>
+        elements.Concat(elements.Signals).SelectMany(e => new[] { e }.Concat(e is ContainerElement c ? Flatten(c.VisualElements) : new BaseElement[0]));
+
+    public static void Mouse(Control window, string kind, MouseButtons button, Point point, int clicks = 1) =>
+        typeof(Control).GetMethod("OnMouse" + kind, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, new object[] { new MouseEventArgs(button, clicks, point.X, point.Y, 0) });
+
+    public static void Drag(Control window, MouseButtons button, Point from, Point to, int clicks = 1)
+    {
+        Mouse(window, "Down", button, from, clicks);
+        Mouse(window, "Move", button, new Point((from.X + to.X) / 2, (from.Y + to.Y) / 2));
+        Mouse(window, "Move", button, to);
+        Mouse(window, "Up", button, to, clicks);
+    }
+
+    /// <summary>Types a diagnostic key code into the render window: Left, the digits, Right.</summary>
+    public static void KeyCode(Control window, string digits)
+    {
+        foreach (Keys key in new[] { Keys.Left }.Concat(digits.Select(c => Keys.D0 + (c - '0'))).Concat(new[] { Keys.Right }))
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, new object[] { new KeyEventArgs(key) });
+        }
     }
 }
