@@ -114,6 +114,21 @@ namespace torneTec.Visualization
             }
         }
 
+        /// <summary>Connects (null: disconnects) a node's variable as a drop does: between the start and end notifications, which update the border.</summary>
+        internal void ConnectFromNavigator(IVaVariableInfo variable, VariableManagerBase variableManagerBase)
+        {
+            ConnectionModificationType type = variable == null ? ConnectionModificationType.Exchanging : ConnectionModificationType.Creating;
+            this.OnStartConnectionModification(type);
+            try
+            {
+                this.ConnectAsMainVariable(variable, variableManagerBase);
+            }
+            finally
+            {
+                this.OnEndConnectionModification(type);
+            }
+        }
+
         /// <summary>The instrument was created with these variables.</summary>
         public virtual void ConnectWithVariables(IVaVariableInfos variables)
         {

@@ -154,8 +154,8 @@ namespace torneTec.Visualization.Instruments.Navigator.Commands
 
         public override bool IsEnabled => this.VariableManager != null;
 
-        /// <summary>Connects the variable (null: disconnects) through the instrument's connection object.</summary>
-        protected void Connect(IVaVariableInfo variable) => this.VariableManager.ConnectionObject?.ConnectAsMainVariable(variable, this.VariableManager);
+        /// <summary>Connects the variable (null: disconnects) through the instrument's connection object, as a drop does.</summary>
+        protected void Connect(IVaVariableInfo variable) => this.VariableManager.ConnectionObject?.ConnectFromNavigator(variable, this.VariableManager);
     }
 
     /// <summary>Adds a variable; the variable selection belongs to the host's variable browser, which the stand-in host has not.</summary>
