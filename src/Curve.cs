@@ -1754,6 +1754,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
       menuPointStyle.DropDownItems.Add(menuPointStyleDot);
       menuPointStyle.DropDownItems.Add(menuPointStyleTriangle);
       menuPointStyle.DropDownItems.Add(menuPointStyleDiamond);
+      menuPointStyle.DropDownItems.Add(menuPointStyleStar);
       menuPointStyle.DropDownItems.Add(menuPointStyleCross);
       menuPointStyle.DropDownItems.Add(menuPointStyleCircle);
       menuPointStyle.DropDownItems.Add(menuPointStyleSquare);

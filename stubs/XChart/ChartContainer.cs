@@ -488,7 +488,8 @@ namespace torneTec.Visualization.Instruments.XChart
             }
         }
 
-        private void UpdateRegion(IconElement icon, Point point)
+        /// <summary>The icon whose region was set last (by the chart or its client): cleared when the pointer is elsewhere.</summary>
+        internal void TrackRegion(IconElement icon)
         {
             if (regionIcon != null && regionIcon != icon)
             {
@@ -496,6 +497,11 @@ namespace torneTec.Visualization.Instruments.XChart
             }
 
             regionIcon = icon;
+        }
+
+        private void UpdateRegion(IconElement icon, Point point)
+        {
+            TrackRegion(icon);
             icon?.UpdateActiveRegion(point);
         }
     }

@@ -44,8 +44,21 @@ namespace torneTec.Visualization.Instruments.XChart
 
         public IList<IconRegion> IconRegions { get; } = new List<IconRegion>();
 
-        /// <summary>The region under the mouse or drag position; null outside all regions.</summary>
-        public IconRegion ActiveRegion { get; set; }
+        private IconRegion activeRegion;
+
+        /// <summary>The region under the mouse or drag position; null outside all regions. The chart clears it once the pointer leaves the icon.</summary>
+        public IconRegion ActiveRegion
+        {
+            get => activeRegion;
+            set
+            {
+                activeRegion = value;
+                if (value != null)
+                {
+                    RootContainer?.UserInputManager.TrackRegion(this);
+                }
+            }
+        }
 
         internal override Size GetPreferredSize() => new Size(16, 16);
 
