@@ -265,7 +265,8 @@ namespace torneTec.Common.VariableAccessLib
 
         public IReadOnlyList<VariableInfo> Variables => this.variables;
 
-        public object VariableSelection => null;
+        /// <summary>The variable browser's selection (an IVaVariableSelection2) the host sets; null while there is no browser.</summary>
+        public object VariableSelection { get; set; }
 
         public event VaDataTransmissionEventHandler OnDataTransmissionPrepare;
         public event VaDataTransmissionEventHandler OnDataTransmissionComplete;

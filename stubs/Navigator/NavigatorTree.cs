@@ -58,9 +58,11 @@ namespace torneTec.Visualization.Navigator
         }
 
         /// <summary>The drag data of the node: each format of its provider, filled by the provider; null without provider.</summary>
-        public DataObject CreateDragData(TreeNode node)
+        public DataObject CreateDragData(TreeNode node) => CreateDragData(InfoOf(node)?.DragDataProvider);
+
+        /// <summary>The drag data of a provider: each of its formats, filled by it; null without provider or data.</summary>
+        public static DataObject CreateDragData(IDragDataProvider provider)
         {
-            IDragDataProvider provider = InfoOf(node)?.DragDataProvider;
             if (provider == null)
             {
                 return null;
