@@ -158,7 +158,7 @@ namespace torneTec.Visualization.Instruments.Navigator.Commands
         protected void Connect(IVaVariableInfo variable) => this.VariableManager.ConnectionObject?.ConnectFromNavigator(variable, this.VariableManager);
     }
 
-    /// <summary>Adds a variable; the variable selection belongs to the host's variable browser, which the stand-in host has not.</summary>
+    /// <summary>Connects the variable selected in the host's variable browser.</summary>
     public class VariableAddCommand : VariableCommand
     {
         public VariableAddCommand(VariableManager variableManager)
@@ -168,10 +168,34 @@ namespace torneTec.Visualization.Instruments.Navigator.Commands
 
         public SupportsMultiConnection SupportsMultiConnection { get; set; }
 
-        public override bool IsEnabled => false;
+        public override bool IsEnabled => this.SelectedVariable != null;
+
+        // The first variable selected in the browser that the variable manager supports, or null.
+        private IVaVariableInfo SelectedVariable
+        {
+            get
+            {
+                if (this.VariableManager?.ConnectionObject?.VarAccessManager?.VariableSelection is VariableBrowser browser)
+                {
+                    foreach (IVaVariableInfo variable in browser.SelectedVariables)
+                    {
+                        if (this.VariableManager.VariableIsSupported(variable))
+                        {
+                            return variable;
+                        }
+                    }
+                }
+                return null;
+            }
+        }
 
         public override void Execute()
         {
+            IVaVariableInfo variable = this.SelectedVariable;
+            if (variable != null)
+            {
+                this.Connect(variable);
+            }
         }
     }
 
