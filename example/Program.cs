@@ -39,12 +39,17 @@ static class Program
         Application.EnableVisualStyles();
         var form = new Form { Text = "XY Plotter - " + Path.GetFileName(args[0]), ClientSize = new Size(1000, 600) };
         var container = new InstrumentContainer { Dock = DockStyle.Fill };
-        // Beside the layout: the navigator tree above the property grid, as in the host's window.
+        // Beside the layout: the navigator tree above the variable browser and the property grid, as in the host's window.
+        var accessManager = (VariableAccessManager)ServiceProvider.Instance.GetService<IVaVariableAccessManager>();
         var side = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
+        var lower = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
         var navigator = new NavigatorTree { Dock = DockStyle.Fill };
+        var browser = new VariableBrowser(accessManager) { Dock = DockStyle.Fill };
         var properties = new PropertyPanel { Dock = DockStyle.Fill };
         side.Panel1.Controls.Add(navigator);
-        side.Panel2.Controls.Add(properties);
+        side.Panel2.Controls.Add(lower);
+        lower.Panel1.Controls.Add(browser);
+        lower.Panel2.Controls.Add(properties);
         var split = new SplitContainer { Dock = DockStyle.Fill };
         split.Panel1.Controls.Add(container);
         split.Panel2.Controls.Add(side);
@@ -53,11 +58,14 @@ static class Program
         {
             split.SplitterDistance = 640;
             side.SplitterDistance = side.Height * 2 / 5;
+            lower.SplitterDistance = lower.Height / 3;
         };
 
-        // The CSV's columns become the variables of the measurement.
-        var accessManager = (VariableAccessManager)ServiceProvider.Instance.GetService<IVaVariableAccessManager>();
+        // The CSV's columns become the variables of the measurement, listed in the variable browser,
+        // whose selection is the access manager's.
         VariableInfo[] variables = header.Skip(1).Select(name => accessManager.AddVariable(name)).ToArray();
+        browser.Fill();
+        accessManager.VariableSelection = browser;
 
         var instrument = new XYPlotterInstrument();
         container.AddInstrument(instrument, new Rectangle(0, 0, 600, 480));
