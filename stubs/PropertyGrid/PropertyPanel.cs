@@ -43,7 +43,6 @@ namespace torneTec.Visualization.PropertyGrid
                 if (this.instrument != null)
                 {
                     this.instrument.ObjectChanged -= this.Instrument_ObjectChanged;
-                    this.instrument.PropertyChanged -= this.Instrument_ValueChanged;
                     this.instrument.Modified -= this.Instrument_ValueChanged;
                     Application.Idle -= this.Application_Idle;
                     TypeDescriptor.RemoveProvider(this.provider, this.instrument);
@@ -57,8 +56,8 @@ namespace torneTec.Visualization.PropertyGrid
                 if (value != null)
                 {
                     value.ObjectChanged += this.Instrument_ObjectChanged;
-                    value.PropertyChanged += this.Instrument_ValueChanged;
                     value.Modified += this.Instrument_ValueChanged;
+                    this.Watch(value);
                     Application.Idle += this.Application_Idle;
                     // The grid lists the instrument's properties through its own converters and properties (Entry...).
                     this.provider = new EntryProvider(this, TypeDescriptor.GetProvider(value));
