@@ -1778,6 +1778,9 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         case PointStyleConstants.PointDiamond:
           menuPointStyleDiamond.Checked = true;
           break;
+        case PointStyleConstants.PointStar:
+          menuPointStyleStar.Checked = true;
+          break;
         case PointStyleConstants.PointCross:
           menuPointStyleCross.Checked = true;
           break;

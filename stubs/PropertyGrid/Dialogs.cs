@@ -40,6 +40,7 @@ namespace torneTec.Visualization.PropertyGrid.Dialogs
 
             list.DrawItem += List_DrawItem;
             list.SelectedIndexChanged += (s, e) => UpdateSelection();
+            grid.PropertyValueChanged += (s, e) => list.Invalidate();
             addButton.Click += (s, e) =>
             {
                 items.Add(new ConfigurationCollectionAddElementInfo());

@@ -62,7 +62,7 @@ namespace torneTec.Visualization.Instruments.XChart
 
         internal override Size GetPreferredSize() => new Size(16, 16);
 
-        /// <summary>Sets ActiveRegion to the region (polygon of relative points) that contains the point, or null.</summary>
+        /// <summary>Sets ActiveRegion to the region (polygon of relative points, y measured up from the bottom edge) that contains the point, or null.</summary>
         internal void UpdateActiveRegion(Point point)
         {
             IconRegion found = null;
@@ -77,7 +77,7 @@ namespace torneTec.Visualization.Instruments.XChart
 
                 using (var path = new System.Drawing.Drawing2D.GraphicsPath())
                 {
-                    path.AddPolygon(Array.ConvertAll(relative, p => new PointF(r.Left + p.X * r.Width, r.Top + p.Y * r.Height)));
+                    path.AddPolygon(Array.ConvertAll(relative, p => new PointF(r.Left + p.X * r.Width, r.Bottom - p.Y * r.Height)));
                     if (path.IsVisible(point))
                     {
                         found = region;

@@ -39,11 +39,11 @@ public class CurveTests
             Curve curve = host.Plot.Curves.ActiveCurve;
             ChartSignal signal = Signal(host, curve);
             Item(curve, "Line style", "None").PerformClick();
-            Item(curve, "Point style", "Circle").PerformClick();
+            Item(curve, "Point style", "Star").PerformClick();
             Item(curve, "Y variable", "Converted").PerformClick();
             Assert.Equal(SignalLineStyle.None, signal.LineStyle);
-            Assert.Equal(SignalPointStyle.Circle, signal.PointStyle);
-            Assert.True(Item(curve, "Point style", "Circle").Checked);
+            Assert.Equal(SignalPointStyle.Star, signal.PointStyle);
+            Assert.True(Item(curve, "Point style", "Star").Checked);
             Assert.True(Item(curve, "Y variable", "Converted").Checked);
             Assert.Equal(ValueConversionMode.ConvertedMode, curve.YVariable.VariableManager.ValueConversionMode);
             Assert.True(Item(curve, "Raster", "Periodic").Checked);
@@ -178,9 +178,9 @@ public class CurveTests
             Chart.Drag(host.Instrument.ChildWindow, MouseButtons.Left, new Point(icon.X + 2, icon.Y + 2), new Point(icon.X + 2, icon.Y + 2), 2);
             Assert.False(first.Enabled);
 
-            Drop(host, "dd_x", new Point(icon.Right - 2, icon.Bottom - 2));
+            Drop(host, "dd_x", new Point(icon.Right - 2, icon.Y + 2));
             Assert.True(first.XVariable.IsConnected && !first.YVariable.IsConnected);
-            Drop(host, "dd_y", new Point(icon.X + 2, icon.Y + 2));
+            Drop(host, "dd_y", new Point(icon.X + 2, icon.Bottom - 2));
             Assert.Equal("dd_y", first.YVariable.VariableManager.MainVariable.GetVariableInfo().Name);
         }
     }
