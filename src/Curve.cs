@@ -2538,9 +2538,9 @@ namespace torneTec.Visualization.Instruments.XYPlotter
           drawingBufferDelayedInitialization = false;
           UpdateBufferSettingsMeasurements();
         }
-        // Zero here means the index has not been set since the last reset. A TimeCursor time of 0
-        // is skipped, and a negative store index means the time was not found.
-        if (timeCursorFrameIndex == 0)
+        // Zero or the reset value -1 here means the index has not been set since the last reset. A
+        // TimeCursor time of 0 is skipped, and a negative store index means the time was not found.
+        if (timeCursorFrameIndex <= 0)
         {
           if (Instrument.TimeCursor != null)
           {

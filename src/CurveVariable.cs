@@ -516,19 +516,19 @@ public abstract class CurveVariable : MarshalByRefObject,
             this.navigatorInfo = null;
         }
 
-        // Handlers are removed before the manager is disposed and cleared below; the null check
-        // further down comes after these dereferences, so VariableManager must still be set here.
-        this.VariableManager.VariableChanged -= VariableChanged;
-        this.VariableManager.ValueChanged -= ValueChanged;
-        this.VariableManager.ValueConversionModeChanged -= ValueConversionModeChanged;
-        this.VariableManager.CustomValueConversion.EnabledChanged -= CustomValueConversion_EnabledChanged;
-        // Removing a freshly created delegate works because delegate equality compares target and
-        // method.
-        this.VariableManager.MainConnectionChanged -= new MainConnectionChangeEventHandler(this.VariableManager_MainConnectionChanged);
-
         // disconnect from variable
         if (this.VariableManager != null)
         {
+            // Handlers are removed before the manager is disposed and cleared below, so a second
+            // Dispose finds no manager and skips them.
+            this.VariableManager.VariableChanged -= VariableChanged;
+            this.VariableManager.ValueChanged -= ValueChanged;
+            this.VariableManager.ValueConversionModeChanged -= ValueConversionModeChanged;
+            this.VariableManager.CustomValueConversion.EnabledChanged -= CustomValueConversion_EnabledChanged;
+            // Removing a freshly created delegate works because delegate equality compares target and
+            // method.
+            this.VariableManager.MainConnectionChanged -= new MainConnectionChangeEventHandler(this.VariableManager_MainConnectionChanged);
+
             // During instrument shutdown the main connection is left as is and the red border is
             // not refreshed.
             if (!this.Curve.Instrument.ShutDownInProgess)

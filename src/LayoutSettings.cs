@@ -679,8 +679,12 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         public void Initialize()
         {
             // The size passed on is the smaller of the chart container's width and height, so one
-            // narrow side is enough to trigger hiding.
-            UpdateElementVisibility(Math.Min(((BaseElement)xyplot.PlotChartContainer).Position.Width, ((BaseElement)xyplot.PlotChartContainer).Position.Height));
+            // narrow side is enough to trigger hiding. Without an owning plot there is nothing to
+            // update, as in SetExtent.
+            if (xyplot != null)
+            {
+                UpdateElementVisibility(Math.Min(((BaseElement)xyplot.PlotChartContainer).Position.Width, ((BaseElement)xyplot.PlotChartContainer).Position.Height));
+            }
         }
 
         /// <summary>
@@ -692,9 +696,9 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         {
             if (xyplot != null)
             {
-                // The size is taken from the chart container's current position, so this produces
-                // the same result as Initialize when a plot is present.
-                UpdateElementVisibility(Math.Min(((BaseElement)xyplot.PlotChartContainer).Position.Width, ((BaseElement)xyplot.PlotChartContainer).Position.Height));
+                // The size is taken from the passed extent, because the chart container may not
+                // have been moved to it yet.
+                UpdateElementVisibility(Math.Min(extentRect.Width, extentRect.Height));
             }
         }
 

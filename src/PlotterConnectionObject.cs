@@ -290,20 +290,25 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         /// <param name="keepInvalidConnections">If set to true invalid connection will be kept.</param>
         public override void ImportConnections(List<ConnectionInfo> connectionInfos, ConnectionImportType importType, bool keepInvalidConnections)
         {
-            // Connecting is permitted while the import runs and then blocked again. If an import
-            // throws, this flag stays true, because it is not reset in a finally block.
+            // Connecting is permitted while the import runs and then blocked again, also when an
+            // import throws.
             this.IgnoreConnectingAllowed = true;
 
-            if (importType == ConnectionImportType.Dynamic)
+            try
             {
-                ImportConnectionsDynamic(connectionInfos, keepInvalidConnections);
+                if (importType == ConnectionImportType.Dynamic)
+                {
+                    ImportConnectionsDynamic(connectionInfos, keepInvalidConnections);
+                }
+                else if (importType == ConnectionImportType.KeyBased)
+                {
+                    ImportConnectionsKeyBased(connectionInfos, keepInvalidConnections);
+                }
             }
-            else if (importType == ConnectionImportType.KeyBased)
+            finally
             {
-                ImportConnectionsKeyBased(connectionInfos, keepInvalidConnections);
+                this.IgnoreConnectingAllowed = false;
             }
-
-            this.IgnoreConnectingAllowed = false;
         }
 
         /// <summary>
@@ -843,7 +848,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                             }
                             else
                             {
-                                IVaDeviceVariableInfo deviceVarInfo = (IVaDeviceVariableInfo)connectionInfo.MainVariable;
+                                IVaDeviceVariableInfo deviceVarInfo = connectionInfo.MainVariable as IVaDeviceVariableInfo;
                                 MessageHandler.Instance.SubmitMessage(new WarningConnectionImportFailed(((InstrumentCore)this.Owner).Name + ".Curve" + curveIndex.ToString(CultureInfo.InvariantCulture), (deviceVarInfo != null) ? deviceVarInfo.Path : string.Empty));
                             }
                         }

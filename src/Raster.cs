@@ -195,15 +195,15 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                     }
                     catch (Exception)
                     {
-                        this.raster = null;
+                        this.Disconnect();
                     }
                 }
             }
             else
             {
-                // A recorded variable never has a live raster, so any previous one is dropped here
-                // without being unsubscribed.
-                this.raster = null;
+                // A recorded variable never has a live raster, so any previous one is unsubscribed
+                // and dropped here.
+                this.Disconnect();
                 var deviceInfo = curveVariable.VariableManager.MainVariable.GetVariableInfo() as IVaDeviceVariableInfo;
 
                 if (deviceInfo != null)

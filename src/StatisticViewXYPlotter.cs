@@ -99,10 +99,14 @@ namespace torneTec.Visualization.Instruments.XYPlotter
 
             set
             {
-                // Handlers are attached only to the new signal; a previous signal is not detached
-                // here, and only Dispose removes the handler from the current one.
+                // The handler moves from a previous signal to the new one; Dispose removes it from
+                // the current one.
                 if (this.signal != value)
                 {
+                    if (this.signal != null)
+                    {
+                        this.signal.SignalDataChanged -= this.SignalDataChanged;
+                    }
                     this.signal = value;
 
                     if (this.signal != null)

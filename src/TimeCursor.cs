@@ -254,7 +254,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                     showTimeInfo = value;
                     // The elements are rebuilt only while the cursor is shown, so the text element
                     // is created or dropped to match the new setting.
-                    if (visible && TimeCursorAllowed)
+                    if (visible && xyplot.Instrument.ToolStates.TimeCursorEnabled && TimeCursorAllowed)
                     {
                         // The elements are disposed first, because InitializeElements only creates
                         // elements that are null and would otherwise keep the old text element.

@@ -128,7 +128,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter {
 			get {
 				long retVal = 0;
 				if (valueStoreY != null) {
-					retVal = (valueStoreY.NumberOfMeasuredItemsHigh << 1) + valueStoreY.NumberOfMeasuredItemsLow;
+					retVal = ((long)valueStoreY.NumberOfMeasuredItemsHigh << 32) + (uint)valueStoreY.NumberOfMeasuredItemsLow;
 				}
 				return retVal;
 			}

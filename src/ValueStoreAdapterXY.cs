@@ -641,9 +641,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             //get indexes of the ValueStore blocks to be plotted
             if (curve.VectorModeEnabled)
             {
-                // Unlike the other range overloads, the cursor frame is used here even while the
-                // measurement is running.
-                if (curve.Instrument.TimeCursor.Visible && curve.Instrument.TimeCursor.Enabled)
+                if (!curve.MeasurementRunning && curve.Instrument.TimeCursor.Visible && curve.Instrument.TimeCursor.Enabled)
                 {
                     firstItem = curve.TimeCursorFrameIndex;
                     lastItem = curve.TimeCursorFrameIndex;

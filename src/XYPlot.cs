@@ -158,6 +158,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
       if (PlotChartContainer != null)
       {
         PlotChartContainer.Dispose();
+        PlotChartContainer = null;
       }
 
       Instrument = null;

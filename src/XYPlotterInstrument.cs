@@ -1551,9 +1551,11 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                 this.navigatorInfo.Dispose();
                 this.navigatorInfo = null;
             }
-            // ChartContainer is dereferenced here before the later null check, so Dispose expects
-            // that the chart was initialized.
-            this.ChartContainer.UserInputManager.CaptureChanged -= UserInputManager_CaptureChanged;
+            // ChartContainer is null before OnEndCreating initialized the chart and after a first Dispose.
+            if (this.ChartContainer != null)
+            {
+                this.ChartContainer.UserInputManager.CaptureChanged -= UserInputManager_CaptureChanged;
+            }
             IVaVariableAccessManagerEvents variableAccessManager = this.ConnectionObjectPlotter.VarAccessManager as IVaVariableAccessManagerEvents;
             if (variableAccessManager != null)
             {
@@ -1726,7 +1728,10 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             if (!this.IsActive)
             {
                 Rectangle innerExtent = base.InnerExtent;
-                e.Graphics.FillRectangle(new SolidBrush(base.ColorProvider.BackgroundDisabledUnsel), innerExtent);
+                using (SolidBrush brush = new SolidBrush(base.ColorProvider.BackgroundDisabledUnsel))
+                {
+                    e.Graphics.FillRectangle(brush, innerExtent);
+                }
                 // Inset for the diagonals, so they start inside the border and bevel rather than
                 // over them.
                 int num = this.InstrumentBorder.BevelWidth + this.InstrumentBorder.Width;

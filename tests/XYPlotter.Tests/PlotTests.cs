@@ -128,6 +128,9 @@ public class PlotTests
             Assert.False(style.DrawLabels || style.DrawScale || style.DrawAnnotation || host.Plot.SymbolView.Visible);
             host.Container.SetInstrumentExtent(host.Instrument, new Rectangle(0, 0, 400, 400));
             Assert.True(style.DrawLabels && style.DrawScale && style.DrawAnnotation && host.Plot.SymbolView.Visible);
+            // The extent the host passes decides (152 high), not the chart inside the border (148).
+            host.Container.SetInstrumentExtent(host.Instrument, new Rectangle(0, 0, 400, 152));
+            Assert.True(style.DrawAnnotation);
 
             host.Plot.LayoutSettings.AutoHideEnabled = false;
             host.Plot.LayoutSettings.AxisLabelsVisible = false;

@@ -65,6 +65,11 @@ public class TimeCursorTests
             Assert.False(label("0.50").Visible);
             cursor.Time = 0.8;
             Assert.True(Element(host).Visible && label("0.80").Visible);
+
+            // Switched off for all instruments, the cursor stays away when its time info changes.
+            host.ToolState.SyncCursorEnabled = false;
+            cursor.ShowTimeInfo = false;
+            Assert.Empty(host.Plot.ChartContainer.VisualElements.OfType<TimeCursorAxisElement>());
         });
     }
 }
