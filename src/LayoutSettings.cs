@@ -762,7 +762,8 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             {
                 if (autoHideEnabled)
                 {
-                    // The thresholds use the smaller side of the chart container. Above 150
+                    // The thresholds use the smaller side of the size passed in (the chart
+                    // container, or the extent given to SetExtent). Above 150
                     // everything is shown. From 101 to 150 only the axis annotation is hidden. At
                     // 100 or below, annotation, labels, scale and curve symbols are all hidden.
                     // For example, a 200 x 120 chart gives 120, so labels and scale stay but the

@@ -1551,7 +1551,8 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                 this.navigatorInfo.Dispose();
                 this.navigatorInfo = null;
             }
-            // ChartContainer is null before OnEndCreating initialized the chart and after a first Dispose.
+            // ChartContainer is null before OnEndCreating initialized the chart and after a first
+            // Dispose.
             if (this.ChartContainer != null)
             {
                 this.ChartContainer.UserInputManager.CaptureChanged -= UserInputManager_CaptureChanged;
