@@ -186,13 +186,13 @@ public abstract class Axis : MarshalByRefObject, IViXYPlotterAxis, IDropTarget, 
 	{
 		get
 		{
-			return ((VisualizationFontWrapper)annotationFontWrapper).Font;
+			return annotationFontWrapper.Font;
 		}
 		set
 		{
-			if (((VisualizationFontWrapper)annotationFontWrapper).Font != value)
+			if (annotationFontWrapper.Font != value)
 			{
-				((VisualizationFontWrapper)annotationFontWrapper).Font = value;
+				annotationFontWrapper.Font = value;
 				chartAxis.AxisStyle.AnnotationFont = value;
 				SetModified();
 				OnPropertyChanged("AnnotationFont");
@@ -266,13 +266,13 @@ public abstract class Axis : MarshalByRefObject, IViXYPlotterAxis, IDropTarget, 
 	{
 		get
 		{
-			return ((VisualizationFontWrapper)labelFontWrapper).Font;
+			return labelFontWrapper.Font;
 		}
 		set
 		{
-			if (((VisualizationFontWrapper)labelFontWrapper).Font != value)
+			if (labelFontWrapper.Font != value)
 			{
-				((VisualizationFontWrapper)labelFontWrapper).Font = value;
+				labelFontWrapper.Font = value;
 				chartAxis.AxisStyle.LabelFont = value;
 				SetModified();
 				OnPropertyChanged("LabelFont");
@@ -614,8 +614,8 @@ public abstract class Axis : MarshalByRefObject, IViXYPlotterAxis, IDropTarget, 
 
 	protected Axis(SerializationInfo info, StreamingContext context)
 	{
-		int value = info.GetInt32("AxisVersion");
-		if (value == 1)
+		int version = info.GetInt32("AxisVersion");
+		if (version == 1)
 		{
 			XYPlot = info.GetValue<XYPlot>("XYPlot");
 			chartAxis = info.GetValue<ChartAxis>("ChartAxis");
@@ -623,7 +623,7 @@ public abstract class Axis : MarshalByRefObject, IViXYPlotterAxis, IDropTarget, 
 			annotationFont = info.GetValue<Font>("AnnotationFont");
 			navigatorInfo = CreateNavigatorInfo();
 		}
-		else if (value == 2)
+		else if (version == 2)
 		{
 			XYPlot = info.GetValue<XYPlot>("XYPlot");
 			chartAxis = info.GetValue<ChartAxis>("ChartAxis");
@@ -675,14 +675,14 @@ public abstract class Axis : MarshalByRefObject, IViXYPlotterAxis, IDropTarget, 
 		}
 		if (labelFontWrapper != null)
 		{
-			((VisualizationFontWrapper)labelFontWrapper).FontChanged -= LabelFontWrapper_FontChanged;
-			((VisualizationFontWrapper)labelFontWrapper).Dispose();
+			labelFontWrapper.FontChanged -= LabelFontWrapper_FontChanged;
+			labelFontWrapper.Dispose();
 			labelFontWrapper = null;
 		}
 		if (annotationFontWrapper != null)
 		{
-			((VisualizationFontWrapper)annotationFontWrapper).FontChanged -= AnnotationFontWrapper_FontChanged;
-			((VisualizationFontWrapper)annotationFontWrapper).Dispose();
+			annotationFontWrapper.FontChanged -= AnnotationFontWrapper_FontChanged;
+			annotationFontWrapper.Dispose();
 			annotationFontWrapper = null;
 		}
 		if (chartAxis != null)
@@ -697,88 +697,88 @@ public abstract class Axis : MarshalByRefObject, IViXYPlotterAxis, IDropTarget, 
 	public ContextMenuStrip GetContextMenu(Point point)
 	{
 		ContextMenuStrip contextMenuStrip = new ContextMenuStrip();
-		ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_Rescale);
-		toolStripMenuItem.Click += ResetModeSubMenu_Click;
-		toolStripMenuItem.AutoToolTip = true;
-		toolStripMenuItem.ToolTipText = Resources.ContextMenu_Axis_Rescale_ToolTip;
+		ToolStripMenuItem rescaleMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_Rescale);
+		rescaleMenuItem.Click += ResetModeSubMenu_Click;
+		rescaleMenuItem.AutoToolTip = true;
+		rescaleMenuItem.ToolTipText = Resources.ContextMenu_Axis_Rescale_ToolTip;
 		if (chartAxis.AutoScalingModeEnabled)
 		{
-			toolStripMenuItem.Enabled = false;
+			rescaleMenuItem.Enabled = false;
 		}
-		ToolStripMenuItem toolStripMenuItem2 = new ToolStripMenuItem(Resources.ContextMenu_Axis_ScalingMode);
-		ToolStripMenuItem toolStripMenuItem3 = new ToolStripMenuItem(Resources.ContextMenu_Axis_ScalingMode_Fixed);
-		ToolStripMenuItem toolStripMenuItem5 = new ToolStripMenuItem(Resources.ContextMenu_Axis_ScalingMode_Extended);
-		ToolStripMenuItem toolStripMenuItem6 = new ToolStripMenuItem(Resources.ContextMenu_Axis_ScalingMode_Floating);
-		ToolStripMenuItem toolStripMenuItem7 = new ToolStripMenuItem(Resources.ContextMenu_Axis_ScalingMode_FixedFromCurrentRange);
-		toolStripMenuItem3.Click += ScalingModefixed_Click;
-		toolStripMenuItem5.Click += ScalingModeExtended_Click;
-		toolStripMenuItem6.Click += ScalingModeAuto_Click;
-		toolStripMenuItem7.Click += ScalingModeFixedCurrentRange_Click;
-		toolStripMenuItem2.DropDownItems.Add(toolStripMenuItem3);
-		toolStripMenuItem2.DropDownItems.Add(toolStripMenuItem5);
-		toolStripMenuItem2.DropDownItems.Add(toolStripMenuItem6);
-		toolStripMenuItem2.DropDownItems.Add(new ToolStripSeparator());
-		toolStripMenuItem2.DropDownItems.Add(toolStripMenuItem7);
+		ToolStripMenuItem scalingModeMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_ScalingMode);
+		ToolStripMenuItem fixedMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_ScalingMode_Fixed);
+		ToolStripMenuItem extendedMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_ScalingMode_Extended);
+		ToolStripMenuItem floatingMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_ScalingMode_Floating);
+		ToolStripMenuItem fixedFromCurrentRangeMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_ScalingMode_FixedFromCurrentRange);
+		fixedMenuItem.Click += ScalingModefixed_Click;
+		extendedMenuItem.Click += ScalingModeExtended_Click;
+		floatingMenuItem.Click += ScalingModeAuto_Click;
+		fixedFromCurrentRangeMenuItem.Click += ScalingModeFixedCurrentRange_Click;
+		scalingModeMenuItem.DropDownItems.Add(fixedMenuItem);
+		scalingModeMenuItem.DropDownItems.Add(extendedMenuItem);
+		scalingModeMenuItem.DropDownItems.Add(floatingMenuItem);
+		scalingModeMenuItem.DropDownItems.Add(new ToolStripSeparator());
+		scalingModeMenuItem.DropDownItems.Add(fixedFromCurrentRangeMenuItem);
 		switch (ScalingMode)
 		{
 		case ScalingModeConstants.vixyAxisScalingModeExtended:
-			toolStripMenuItem5.Checked = true;
+			extendedMenuItem.Checked = true;
 			break;
 		case ScalingModeConstants.vixyAxisScalingModeFixed:
-			toolStripMenuItem3.Checked = true;
+			fixedMenuItem.Checked = true;
 			break;
 		case ScalingModeConstants.vixyAxisScalingModeAuto:
-			toolStripMenuItem6.Checked = true;
+			floatingMenuItem.Checked = true;
 			break;
 		}
-		ToolStripMenuItem toolStripMenuItem8 = new ToolStripMenuItem(Resources.ContextMenu_Axis_TicFormat);
-		ToolStripMenuItem toolStripMenuItem9 = new ToolStripMenuItem(Resources.ContextMenu_Axis_TicFormat_Standard);
-		ToolStripMenuItem toolStripMenuItem10 = new ToolStripMenuItem(Resources.ContextMenu_Axis_TicFormat_Exponential);
-		ToolStripMenuItem toolStripMenuItem11 = new ToolStripMenuItem(Resources.ContextMenu_Axis_TicFormat_Engineering);
-		toolStripMenuItem9.Click += LabelFormatStandard_Click;
-		toolStripMenuItem10.Click += LabelFormatExponential_Click;
-		toolStripMenuItem11.Click += LabelFormatEngineering_Click;
-		toolStripMenuItem8.DropDownItems.Add(toolStripMenuItem9);
-		toolStripMenuItem8.DropDownItems.Add(toolStripMenuItem10);
-		toolStripMenuItem8.DropDownItems.Add(toolStripMenuItem11);
+		ToolStripMenuItem ticFormatMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_TicFormat);
+		ToolStripMenuItem standardMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_TicFormat_Standard);
+		ToolStripMenuItem exponentialMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_TicFormat_Exponential);
+		ToolStripMenuItem engineeringMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_TicFormat_Engineering);
+		standardMenuItem.Click += LabelFormatStandard_Click;
+		exponentialMenuItem.Click += LabelFormatExponential_Click;
+		engineeringMenuItem.Click += LabelFormatEngineering_Click;
+		ticFormatMenuItem.DropDownItems.Add(standardMenuItem);
+		ticFormatMenuItem.DropDownItems.Add(exponentialMenuItem);
+		ticFormatMenuItem.DropDownItems.Add(engineeringMenuItem);
 		switch (TicFormat)
 		{
 		case TicFormatConstants.vixyTicFormatExponent:
-			toolStripMenuItem10.Checked = true;
+			exponentialMenuItem.Checked = true;
 			break;
 		case TicFormatConstants.vixyTicFormatEngineering:
-			toolStripMenuItem11.Checked = true;
+			engineeringMenuItem.Checked = true;
 			break;
 		case TicFormatConstants.vixyTicFormatNormal:
-			toolStripMenuItem9.Checked = true;
+			standardMenuItem.Checked = true;
 			break;
 		}
-		contextMenuStrip.Items.Add(toolStripMenuItem);
-		contextMenuStrip.Items.Add(toolStripMenuItem2);
-		contextMenuStrip.Items.Add(toolStripMenuItem8);
+		contextMenuStrip.Items.Add(rescaleMenuItem);
+		contextMenuStrip.Items.Add(scalingModeMenuItem);
+		contextMenuStrip.Items.Add(ticFormatMenuItem);
 		contextMenuStrip.Items.Add(new ToolStripSeparator());
 		if (chartAxis.InteractiveScalingModeEnabled)
 		{
-			ToolStripMenuItem toolStripMenuItem12 = new ToolStripMenuItem(Resources.ContextMenu_Axis_DisableMoveMode);
-			toolStripMenuItem12.Click += EnableMoveModeSubmenu_Click;
-			toolStripMenuItem12.AutoToolTip = true;
-			toolStripMenuItem12.ToolTipText = Resources.ContextMenu_Axis_MoveMode_ToolTip;
-			contextMenuStrip.Items.Add(toolStripMenuItem12);
+			ToolStripMenuItem disableMoveModeMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_DisableMoveMode);
+			disableMoveModeMenuItem.Click += DisableMoveModeSubmenu_Click;
+			disableMoveModeMenuItem.AutoToolTip = true;
+			disableMoveModeMenuItem.ToolTipText = Resources.ContextMenu_Axis_MoveMode_ToolTip;
+			contextMenuStrip.Items.Add(disableMoveModeMenuItem);
 		}
 		else
 		{
-			ToolStripMenuItem toolStripMenuItem13 = new ToolStripMenuItem(Resources.ContextMenu_Axis_EnableMoveMode);
-			toolStripMenuItem13.Click += DisableMoveModeSubmenu_Click;
-			toolStripMenuItem13.AutoToolTip = true;
-			toolStripMenuItem13.ToolTipText = Resources.ContextMenu_Axis_MoveMode_ToolTip;
-			contextMenuStrip.Items.Add(toolStripMenuItem13);
+			ToolStripMenuItem enableMoveModeMenuItem = new ToolStripMenuItem(Resources.ContextMenu_Axis_EnableMoveMode);
+			enableMoveModeMenuItem.Click += EnableMoveModeSubmenu_Click;
+			enableMoveModeMenuItem.AutoToolTip = true;
+			enableMoveModeMenuItem.ToolTipText = Resources.ContextMenu_Axis_MoveMode_ToolTip;
+			contextMenuStrip.Items.Add(enableMoveModeMenuItem);
 		}
 		return contextMenuStrip;
 	}
 
 	private void AnnotationFontWrapper_FontChanged(object sender, EventArgs e)
 	{
-		chartAxis.AxisStyle.AnnotationFont = ((VisualizationFontWrapper)annotationFontWrapper).Font;
+		chartAxis.AxisStyle.AnnotationFont = annotationFontWrapper.Font;
 	}
 
 	private void ChartAxis_OnMouseDown(Point point, MouseButtons mouseButton, MouseClickType clickType)
@@ -878,12 +878,12 @@ public abstract class Axis : MarshalByRefObject, IViXYPlotterAxis, IDropTarget, 
 		return result;
 	}
 
-	private void DisableMoveModeSubmenu_Click(object sender, EventArgs e)
+	private void EnableMoveModeSubmenu_Click(object sender, EventArgs e)
 	{
 		chartAxis.InteractiveScalingModeEnabled = true;
 	}
 
-	private void EnableMoveModeSubmenu_Click(object sender, EventArgs e)
+	private void DisableMoveModeSubmenu_Click(object sender, EventArgs e)
 	{
 		chartAxis.InteractiveScalingModeEnabled = false;
 	}
@@ -893,8 +893,8 @@ public abstract class Axis : MarshalByRefObject, IViXYPlotterAxis, IDropTarget, 
 		info.AddValue("AxisVersion", 2, typeof(int));
 		info.AddValue("XYPlot", XYPlot, typeof(XYPlot));
 		info.AddValue("ChartAxis", chartAxis, typeof(ChartAxis));
-		info.AddValue("LabelFont", ((VisualizationFontWrapper)labelFontWrapper).CustomFont, typeof(Font));
-		info.AddValue("AnnotationFont", ((VisualizationFontWrapper)annotationFontWrapper).CustomFont, typeof(Font));
+		info.AddValue("LabelFont", labelFontWrapper.CustomFont, typeof(Font));
+		info.AddValue("AnnotationFont", annotationFontWrapper.CustomFont, typeof(Font));
 		info.AddValue("PGridMacroText", propertyGridMacroText, typeof(string));
 	}
 
@@ -963,13 +963,13 @@ public abstract class Axis : MarshalByRefObject, IViXYPlotterAxis, IDropTarget, 
 		{
 			Font font = labelFont ?? XYPlot.Instrument.GlobalProperties.TextFont;
 			labelFontWrapper = new TextFontWrapper(XYPlot.Instrument, font);
-			((VisualizationFontWrapper)labelFontWrapper).FontChanged += LabelFontWrapper_FontChanged;
+			labelFontWrapper.FontChanged += LabelFontWrapper_FontChanged;
 		}
 		if (annotationFontWrapper == null)
 		{
 			Font font = annotationFont ?? XYPlot.Instrument.GlobalProperties.TextFont;
 			annotationFontWrapper = new TextFontWrapper(XYPlot.Instrument, font);
-			((VisualizationFontWrapper)annotationFontWrapper).FontChanged += AnnotationFontWrapper_FontChanged;
+			annotationFontWrapper.FontChanged += AnnotationFontWrapper_FontChanged;
 		}
 		if (chartAxis.ChartClient == null)
 		{
@@ -995,7 +995,7 @@ public abstract class Axis : MarshalByRefObject, IViXYPlotterAxis, IDropTarget, 
 
 	private void LabelFontWrapper_FontChanged(object sender, EventArgs e)
 	{
-		chartAxis.AxisStyle.LabelFont = ((VisualizationFontWrapper)labelFontWrapper).Font;
+		chartAxis.AxisStyle.LabelFont = labelFontWrapper.Font;
 	}
 
 	private void LabelFormatEngineering_Click(object sender, EventArgs e)
