@@ -679,7 +679,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             {
                 if (xyPlot.Instrument != null)
                 {
-                    ((InstrumentCore)XyPlot.Instrument).SetModified();
+                    XyPlot.Instrument.SetModified();
                 }
             }
         }

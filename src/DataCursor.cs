@@ -34,7 +34,7 @@ public class DataCursor : MarshalByRefObject, IViXYPlotterCursor, ISerializable,
             if (m_STAInvoker.InvokeRequired)
             {
                 var m = new STAInvoker.STACallWrapper<bool>(() => ((IViXYPlotterCursor)this).AlwaysVisible);
-                return (bool)m_STAInvoker.Call(m);
+                return m_STAInvoker.Call(m);
             }
 
             // The automation flag is held across the validity check and the read so the internal
@@ -84,7 +84,7 @@ public class DataCursor : MarshalByRefObject, IViXYPlotterCursor, ISerializable,
             if (m_STAInvoker.InvokeRequired)
             {
                 var m = new STAInvoker.STACallWrapper<bool>(() => ((IViXYPlotterCursor)this).DeltaCursor);
-                return (bool)m_STAInvoker.Call(m);
+                return m_STAInvoker.Call(m);
             }
 
             using (new AutomationFlag(true))
@@ -125,7 +125,7 @@ public class DataCursor : MarshalByRefObject, IViXYPlotterCursor, ISerializable,
             if (m_STAInvoker.InvokeRequired)
             {
                 var m = new STAInvoker.STACallWrapper<bool>(() => ((IViXYPlotterCursor)this).HeaderVisible);
-                return (bool)m_STAInvoker.Call(m);
+                return m_STAInvoker.Call(m);
             }
 
             using (new AutomationFlag(true))
@@ -166,7 +166,7 @@ public class DataCursor : MarshalByRefObject, IViXYPlotterCursor, ISerializable,
             if (m_STAInvoker.InvokeRequired)
             {
                 var m = new STAInvoker.STACallWrapper<DataFieldPosition>(() => ((IViXYPlotterCursor)this).InfoFieldPosition);
-                return (DataFieldPosition)m_STAInvoker.Call(m);
+                return m_STAInvoker.Call(m);
             }
 
             using (new AutomationFlag(true))
@@ -207,7 +207,7 @@ public class DataCursor : MarshalByRefObject, IViXYPlotterCursor, ISerializable,
             if (m_STAInvoker.InvokeRequired)
             {
                 var m = new STAInvoker.STACallWrapper<bool>(() => ((IViXYPlotterCursor)this).SingleCursor);
-                return (bool)m_STAInvoker.Call(m);
+                return m_STAInvoker.Call(m);
             }
 
             using (new AutomationFlag(true))
@@ -248,7 +248,7 @@ public class DataCursor : MarshalByRefObject, IViXYPlotterCursor, ISerializable,
             if (m_STAInvoker.InvokeRequired)
             {
                 var m = new STAInvoker.STACallWrapper<bool>(() => ((IViXYPlotterCursor)this).StickOnCurve);
-                return (bool)m_STAInvoker.Call(m);
+                return m_STAInvoker.Call(m);
             }
 
             using (new AutomationFlag(true))

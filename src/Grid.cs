@@ -38,7 +38,7 @@ public class Grid : MarshalByRefObject, IViXYPlotterGrid, ISerializable, IXYPlot
             if (m_STAInvoker.InvokeRequired)
             {
                 var m = new STAInvoker.STACallWrapper<bool>(() => ((IViXYPlotterGrid)this).Enabled);
-                return (bool)m_STAInvoker.Call(m);
+                return m_STAInvoker.Call(m);
             }
 
             using (new AutomationFlag(true))
@@ -79,7 +79,7 @@ public class Grid : MarshalByRefObject, IViXYPlotterGrid, ISerializable, IXYPlot
             if (m_STAInvoker.InvokeRequired)
             {
                 var m = new STAInvoker.STACallWrapper<int>(() => ((IViXYPlotterGrid)this).MinorTics);
-                return (int)m_STAInvoker.Call(m);
+                return m_STAInvoker.Call(m);
             }
 
             using (new AutomationFlag(true))
@@ -304,6 +304,6 @@ public class Grid : MarshalByRefObject, IViXYPlotterGrid, ISerializable, IXYPlot
     /// </summary>
     protected void SetModified()
     {
-        ((InstrumentCore)xyplot.Instrument).SetModified();
+        xyplot.Instrument.SetModified();
     }
 }

@@ -683,7 +683,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             // update, as in SetExtent.
             if (xyplot != null)
             {
-                UpdateElementVisibility(Math.Min(((BaseElement)xyplot.PlotChartContainer).Position.Width, ((BaseElement)xyplot.PlotChartContainer).Position.Height));
+                UpdateElementVisibility(Math.Min(xyplot.PlotChartContainer.Position.Width, xyplot.PlotChartContainer.Position.Height));
             }
         }
 

@@ -614,7 +614,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         // back to transparent.
         backgroundElement.BaseStyle.BackColor = activeState
                                                 ? Color.Transparent
-                                                : ((InstrumentRoot)plotterColorManager.XyPlot.Instrument).ColorProvider.BackgroundDisabledUnsel;
+                                                : plotterColorManager.XyPlot.Instrument.ColorProvider.BackgroundDisabledUnsel;
       }
     }
     #endregion

@@ -119,7 +119,7 @@ namespace torneTec.Visualization.Instruments
                            select t;
 
             // convert the enumeration to strings
-            var ticStrings = tics.Select(tic => (object)ConvertTo(tic, typeof(string))).ToList();
+            var ticStrings = tics.Select(tic => ConvertTo(tic, typeof(string))).ToList();
 
             // Return only the converted TicFormatConstants, do not allow to enter any arbitrary values
             return new StandardValuesCollection(ticStrings);
