@@ -290,8 +290,8 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                 new PointF(1, 0)
             };
 
-            IconRegion yAxisRegionUpper = new IconRegion { RelativeSensitiveRegionPoints = sensitiveRegionPointsUpper, UniqueName = "XAxisRegion" };
-            iconElement.IconRegions.Add(yAxisRegionUpper);
+            IconRegion xAxisRegion = new IconRegion { RelativeSensitiveRegionPoints = sensitiveRegionPointsUpper, UniqueName = "XAxisRegion" };
+            iconElement.IconRegions.Add(xAxisRegion);
 
             return iconElement;
         }

@@ -342,10 +342,10 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                     {
                         if (xyplot.Instrument.ToolStates.TimeCursorEnabled)
                         {
-                            Curve at = xyplot.Curves.ActiveCurve;
-                            if (at != null)
+                            Curve activeCurve = xyplot.Curves.ActiveCurve;
+                            if (activeCurve != null)
                             {
-                                if (at.CompleteConnected && at.Enabled)
+                                if (activeCurve.CompleteConnected && activeCurve.Enabled)
                                     InitializeElements();
                             }
                         }                       
@@ -460,11 +460,11 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         /// flag.</param>
         public void CurveEnabledStateChanged(bool enabled)
         {
-            Curve at = xyplot.Curves.ActiveCurve;
+            Curve activeCurve = xyplot.Curves.ActiveCurve;
 
             // Unlike ActiveCurveChanged, positioning runs even when the cursor is hidden, so
             // vector curves still get their frame index.
-            if (at != null && at.CompleteConnected && at.Enabled)
+            if (activeCurve != null && activeCurve.CompleteConnected && activeCurve.Enabled)
             {
                 if (visible && xyplot.Instrument.ToolStates.TimeCursorEnabled && TimeCursorAllowed)
                 {
@@ -527,8 +527,8 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             {
                 if (visible)
                 {
-                    Curve at = xyplot.Curves.ActiveCurve;
-                    if (at != null && at.CompleteConnected && at.Enabled)
+                    Curve activeCurve = xyplot.Curves.ActiveCurve;
+                    if (activeCurve != null && activeCurve.CompleteConnected && activeCurve.Enabled)
                         InitializeElements();
                 }
             }
@@ -570,8 +570,8 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             // states come from other objects.
             if (xyplot.Instrument.ToolStates.TimeCursorEnabled && visible)
             {
-                Curve at = xyplot.Curves.ActiveCurve;
-                if (at != null && at.CompleteConnected && at.Enabled)
+                Curve activeCurve = xyplot.Curves.ActiveCurve;
+                if (activeCurve != null && activeCurve.CompleteConnected && activeCurve.Enabled)
                 {
                     InitializeElements();
                 }
@@ -771,10 +771,10 @@ namespace torneTec.Visualization.Instruments.XYPlotter
 
             time = timeValue;
 
-            List<Curve> temp = xyplot.Curves.VectorCurves;
-            if (null != temp)
+            List<Curve> vectorCurves = xyplot.Curves.VectorCurves;
+            if (null != vectorCurves)
             {
-                foreach (Curve item in temp)
+                foreach (Curve item in vectorCurves)
                 {
                     if (item.Enabled)
                     {
@@ -789,8 +789,8 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                 }
             }
 
-            Curve at = xyplot.Curves.ActiveCurve;
-            if (at != null && !at.VectorModeEnabled && at.CompleteConnected && at.Enabled)
+            Curve activeCurve = xyplot.Curves.ActiveCurve;
+            if (activeCurve != null && !activeCurve.VectorModeEnabled && activeCurve.CompleteConnected && activeCurve.Enabled)
             {
                 if (textElement != null)
                 {
@@ -799,7 +799,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                     textElement.Text = (xyplot.Instrument.ToolStates.TimeCursorPosition).ToString("f2");
                 }
 
-                long nearestPoint = at.ValueStoreAdapter.GetValueStoreIndexFromTime(timeValue);
+                long nearestPoint = activeCurve.ValueStoreAdapter.GetValueStoreIndexFromTime(timeValue);
                 
                 // When there is no sample at this time, the element keeps its previous axis
                 // position, and CheckCursorVisibility decides whether it is shown.
@@ -808,7 +808,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                     // We found it;
                     double xAxisValue = 0;
                     double yAxisValue = 0;
-                    at.ValueStoreAdapter.GetXYValuesFromValueStoreIndex(nearestPoint, ref xAxisValue, ref yAxisValue);
+                    activeCurve.ValueStoreAdapter.GetXYValuesFromValueStoreIndex(nearestPoint, ref xAxisValue, ref yAxisValue);
                     
                     if (timeCursorElement != null)
                     {
@@ -868,8 +868,8 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         /// <param name="xyaxisRatioFactor">The xyaxis ratio factor.</param>
         private void TimeCursorElement_OnPixelPositionCheck(ref double xPos, ref double yPos, ref double xAxisValue, ref double yAxisValue, double xyaxisRatioFactor)
         {
-            Curve at = xyplot.Curves.ActiveCurve;
-            if (at != null && at.CompleteConnected && at.Enabled)
+            Curve activeCurve = xyplot.Curves.ActiveCurve;
+            if (activeCurve != null && activeCurve.CompleteConnected && activeCurve.Enabled)
             {
                 // The mouse pixels are converted to axis units so that the nearest sample can be
                 // searched in data space.
@@ -881,13 +881,13 @@ namespace torneTec.Visualization.Instruments.XYPlotter
 				double xyaxisRatio = xyplot.XAxis.ChartAxis.AxisRange / xyplot.YAxis.ChartAxis.AxisRange;
                 // The search writes the snapped axis position back through the ref arguments, and
                 // the pixel position is recomputed from it below.
-                long index = at.ValueStoreAdapter.FindNearestDataPoint(ref xAxisPos, ref yAxisPos, xyaxisRatio, out _);
+                long index = activeCurve.ValueStoreAdapter.FindNearestDataPoint(ref xAxisPos, ref yAxisPos, xyaxisRatio, out _);
 
-                double timeValue = at.ValueStoreAdapter.GetTimeValue(index);
+                double timeValue = activeCurve.ValueStoreAdapter.GetTimeValue(index);
                 
                 // The ref axis values returned to the element are those of the snapped sample, not
                 // the mouse position.
-                at.ValueStoreAdapter.GetXYValuesFromValueStoreIndex(index, ref xAxisValue, ref yAxisValue);
+                activeCurve.ValueStoreAdapter.GetXYValuesFromValueStoreIndex(index, ref xAxisValue, ref yAxisValue);
 
 
                 xPos = xyplot.XAxis.ChartAxis.AxisPositionToPixelPosition(xAxisPos);
