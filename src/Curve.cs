@@ -1718,9 +1718,9 @@ namespace torneTec.Visualization.Instruments.XYPlotter
       var menuPointStyleSquare = new ToolStripMenuItem(Resources.ContextMenu_Signal_Point_Square);
       var menuPointStyleInvertedTriangle = new ToolStripMenuItem(Resources.ContextMenu_Signal_Point_InvertedTriangle);
       var menuPointStyleDiagCross = new ToolStripMenuItem(Resources.ContextMenu_Signal_Point_DiagCross);
-      var menuPointStyle2 = new ToolStripMenuItem(Resources.ContextMenu_Signal_Point_OpenDiamond);
-      var menuPointStyle3 = new ToolStripMenuItem(Resources.ContextMenu_Signal_Point_OpenTriangle);
-      var menuPointStyle4 = new ToolStripMenuItem(Resources.ContextMenu_Signal_Point_OpenInvertedTriangle);
+      var menuPointStyleOpenDiamond = new ToolStripMenuItem(Resources.ContextMenu_Signal_Point_OpenDiamond);
+      var menuPointStyleOpenTriangle = new ToolStripMenuItem(Resources.ContextMenu_Signal_Point_OpenTriangle);
+      var menuPointStyleOpenInvertedTriangle = new ToolStripMenuItem(Resources.ContextMenu_Signal_Point_OpenInvertedTriangle);
 
       menuPointStyleNone.Tag = PointStyleConstants.PointNone;
       menuPointStyleDot.Tag = PointStyleConstants.PointDotted;
@@ -1732,9 +1732,9 @@ namespace torneTec.Visualization.Instruments.XYPlotter
       menuPointStyleSquare.Tag = PointStyleConstants.PointSquare;
       menuPointStyleInvertedTriangle.Tag = PointStyleConstants.PointTriangleDown;
       menuPointStyleDiagCross.Tag = PointStyleConstants.PointDiagCross;
-      menuPointStyle2.Tag = PointStyleConstants.PointOpenDiamond;
-      menuPointStyle3.Tag = PointStyleConstants.PointOpenTriangleUp;
-      menuPointStyle4.Tag = PointStyleConstants.PointOpenTriangleDown;
+      menuPointStyleOpenDiamond.Tag = PointStyleConstants.PointOpenDiamond;
+      menuPointStyleOpenTriangle.Tag = PointStyleConstants.PointOpenTriangleUp;
+      menuPointStyleOpenInvertedTriangle.Tag = PointStyleConstants.PointOpenTriangleDown;
 
       menuPointStyleNone.Click += PointStyleMenu_Click;
       menuPointStyleDot.Click += PointStyleMenu_Click;
@@ -1746,9 +1746,9 @@ namespace torneTec.Visualization.Instruments.XYPlotter
       menuPointStyleSquare.Click += PointStyleMenu_Click;
       menuPointStyleInvertedTriangle.Click += PointStyleMenu_Click;
       menuPointStyleDiagCross.Click += PointStyleMenu_Click;
-      menuPointStyle2.Click += PointStyleMenu_Click;
-      menuPointStyle3.Click += PointStyleMenu_Click;
-      menuPointStyle4.Click += PointStyleMenu_Click;
+      menuPointStyleOpenDiamond.Click += PointStyleMenu_Click;
+      menuPointStyleOpenTriangle.Click += PointStyleMenu_Click;
+      menuPointStyleOpenInvertedTriangle.Click += PointStyleMenu_Click;
 
       menuPointStyle.DropDownItems.Add(menuPointStyleNone);
       menuPointStyle.DropDownItems.Add(menuPointStyleDot);
@@ -1760,9 +1760,9 @@ namespace torneTec.Visualization.Instruments.XYPlotter
       menuPointStyle.DropDownItems.Add(menuPointStyleSquare);
       menuPointStyle.DropDownItems.Add(menuPointStyleInvertedTriangle);
       menuPointStyle.DropDownItems.Add(menuPointStyleDiagCross);
-      menuPointStyle.DropDownItems.Add(menuPointStyle2);
-      menuPointStyle.DropDownItems.Add(menuPointStyle3);
-      menuPointStyle.DropDownItems.Add(menuPointStyle4);
+      menuPointStyle.DropDownItems.Add(menuPointStyleOpenDiamond);
+      menuPointStyle.DropDownItems.Add(menuPointStyleOpenTriangle);
+      menuPointStyle.DropDownItems.Add(menuPointStyleOpenInvertedTriangle);
 
       switch (PointStyle)
       {
@@ -1797,13 +1797,13 @@ namespace torneTec.Visualization.Instruments.XYPlotter
           menuPointStyleDiagCross.Checked = true;
           break;
         case PointStyleConstants.PointOpenDiamond:
-          menuPointStyle2.Checked = true;
+          menuPointStyleOpenDiamond.Checked = true;
           break;
         case PointStyleConstants.PointOpenTriangleUp:
-          menuPointStyle3.Checked = true;
+          menuPointStyleOpenTriangle.Checked = true;
           break;
         case PointStyleConstants.PointOpenTriangleDown:
-          menuPointStyle4.Checked = true;
+          menuPointStyleOpenInvertedTriangle.Checked = true;
           break;
       }
       return menuPointStyle;

@@ -42,8 +42,8 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         {
             // Adding only works when the wrapped collection is a CurveManager; for any other
             // collection the call does nothing even though IsAddSupported always reports true.
-            if (Instance is CurveManager curve)
-                curve.AddCurve();
+            if (Instance is CurveManager curveManager)
+                curveManager.AddCurve();
         }
 
         /// <inheritdoc/>

@@ -285,11 +285,11 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             }
 
             //buffer for actual values  
-            double[] yValues = this.valueStoreAccessXT.FillDoubleArrayY(firstItem, bufferSizeCurrentlyFilled);
-            double[] xValuesY = this.valueStoreAccessYT.FillDoubleArrayY(firstItem, bufferSizeCurrentlyFilled);
-            double[] xValues = this.valueStoreAccessXT.FillDoubleArrayX(firstItem, bufferSizeCurrentlyFilled);
+            double[] xValues = this.valueStoreAccessXT.FillDoubleArrayY(firstItem, bufferSizeCurrentlyFilled);
+            double[] yValues = this.valueStoreAccessYT.FillDoubleArrayY(firstItem, bufferSizeCurrentlyFilled);
+            double[] xTimes = this.valueStoreAccessXT.FillDoubleArrayX(firstItem, bufferSizeCurrentlyFilled);
 
-            return CalculateStatisticValuesXY(yValues, xValues, xValuesY, null, firstItem, lastItem, xMin, xMax, yMin, yMax);
+            return CalculateStatisticValuesXY(xValues, xTimes, yValues, null, firstItem, lastItem, xMin, xMax, yMin, yMax);
         }
 
         /// <summary>
@@ -772,23 +772,23 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             }
 
             //buffer for actual values
-            double[] xValues = valueStoreAccessYT.FillDoubleArrayY(firstIndex, bufferSize);
+            double[] yValues = valueStoreAccessYT.FillDoubleArrayY(firstIndex, bufferSize);
 
             //Get Minimum/Maximum-Values
             double minVal = double.MaxValue;
             double maxVal = double.MinValue;
             long indexAct = 0;
 
-            while (indexAct < xValues.Length)
+            while (indexAct < yValues.Length)
             {
-                if (xValues[indexAct] < minVal)
+                if (yValues[indexAct] < minVal)
                 {
-                    minVal = xValues[indexAct];
+                    minVal = yValues[indexAct];
                 }
 
-                if (xValues[indexAct] > maxVal)
+                if (yValues[indexAct] > maxVal)
                 {
-                    maxVal = xValues[indexAct];
+                    maxVal = yValues[indexAct];
                 }
 
                 indexAct++;
@@ -1051,10 +1051,10 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             firstNewItem = lastOptimized + 1;
 
             //loop around to 0 at end of store of ChartSignal (on the left side)
-            long bufferSizeFishy = valueStoreAccessXT.BufferSize;
+            long storeBufferSize = valueStoreAccessXT.BufferSize;
             // Wraps to 0 at capacity. For example, capacity 100 with last 99 gives a next index of
             // 0.
-            if (firstNewItem >= bufferSizeFishy)
+            if (firstNewItem >= storeBufferSize)
             {
                 firstNewItem = 0;
             }
