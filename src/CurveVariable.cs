@@ -533,7 +533,7 @@ public abstract class CurveVariable : MarshalByRefObject,
             // not refreshed.
             if (!this.Curve.Instrument.ShutDownInProgess)
             {
-                ((VariableManagerBase)this.VariableManager).SetMainConnection(null);
+                this.VariableManager.SetMainConnection(null);
                 this.Curve.Instrument.UpdateRedBorderState();
             }
 

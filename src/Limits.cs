@@ -10,7 +10,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
     /// <list type="bullet">
     /// <item>
     /// <description>
-    /// <b>Enforce valid line thickness</b> (<see cref="Curve.LineSize"/>).
+    /// <b>Enforce valid line thickness</b> (<see cref="Curve.LineWidth"/>).
     /// </description>
     /// </item>
     /// <item>
@@ -26,7 +26,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         /// Maximum line size for <b>Curve</b> line thickness.
         /// </summary>
         /// <remarks>
-        /// This value limits the maximum line size that can be applied to <see cref="Curve.LineSize"/>.
+        /// This value limits the maximum line size that can be applied to <see cref="Curve.LineWidth"/>.
         /// </remarks>
         public static int LineSizeMax => 50;
 

@@ -137,7 +137,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                 }
                 else
                 {
-                    variableManagerBase.SetMainConnection((IVaVariableAccessor)null);
+                    variableManagerBase.SetMainConnection(null);
                 }
 
                 ((InstrumentCore)this.Owner).Invalidate();

@@ -341,7 +341,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter {
 
 			// At most one buffer length is logged, starting at index 0. The data is in storage
 			// order, not time order, once the ring has wrapped.
-			long itemsToLog = Math.Min((long)(int)NumberOfMeasuredItems, BufferSize);
+			long itemsToLog = Math.Min((int)NumberOfMeasuredItems, BufferSize);
 			int blockState = 0;
 			if (itemsToLog > 0) {
 				double[] xArray = FillDoubleArrayX(0L, itemsToLog);
