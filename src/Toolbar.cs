@@ -31,13 +31,13 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             // openings.
             ContextMenuStrip overlayContextMenu = new ContextMenuStrip();
 
-            ToolStripMenuItem propertymenuItem = new ToolStripMenuItem("Overlay mode");
-            propertymenuItem.Click += this.OverlayItem_Click;
+            ToolStripMenuItem overlayItem = new ToolStripMenuItem("Overlay mode");
+            overlayItem.Click += this.OverlayItem_Click;
 
-            ToolStripMenuItem settingsItem = new ToolStripMenuItem("Transparency");
-            settingsItem.Click += TransparencyItem_Click;
+            ToolStripMenuItem transparencyItem = new ToolStripMenuItem("Transparency");
+            transparencyItem.Click += TransparencyItem_Click;
 
-            overlayContextMenu.Items.Add(propertymenuItem);
+            overlayContextMenu.Items.Add(overlayItem);
 
             return overlayContextMenu;
         }

@@ -323,14 +323,14 @@ namespace torneTec.Visualization.Instruments.XYPlotter
     {
       // A new menu is built on every call, so item states reflect the current axis and mode
       // settings.
-      ContextMenuStrip cont = new ContextMenuStrip();
+      ContextMenuStrip contextMenu = new ContextMenuStrip();
 
       // Curves settings
       ToolStripMenuItem curvesSettings = new ToolStripMenuItem(Properties.Resources.ContextMenu_Curves);
       curvesSettings.Click += CurvesContextMenu_Click;
-      cont.Items.Add(curvesSettings);
+      contextMenu.Items.Add(curvesSettings);
 
-      cont.Items.Add(new ToolStripSeparator());
+      contextMenu.Items.Add(new ToolStripSeparator());
 
       // Reset plot
       ToolStripMenuItem resetChart = new ToolStripMenuItem(Properties.Resources.ContextMenu_Chart_Rescale);
@@ -344,7 +344,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
       {
         resetChart.Enabled = false;
       }
-      cont.Items.Add(resetChart);
+      contextMenu.Items.Add(resetChart);
 
       // Zoom Move off
       if (PlotChartContainer.MoveModeEnabled)
@@ -353,7 +353,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         moveOff.Click += SwitchToZoomModeSubMenu_Click;
         moveOff.AutoToolTip = true;
         moveOff.ToolTipText = Properties.Resources.ContextMenu_Chart_SwitchZoomMoveMode_ToolTip;
-        cont.Items.Add(moveOff);
+        contextMenu.Items.Add(moveOff);
       }
 
       // Zoom Move on
@@ -363,29 +363,29 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         moveOn.Click += SwitchToMoveModeSubMenu_Click;
         moveOn.AutoToolTip = true;
         moveOn.ToolTipText = Properties.Resources.ContextMenu_Chart_SwitchZoomMoveMode_ToolTip;
-        cont.Items.Add(moveOn);
+        contextMenu.Items.Add(moveOn);
       }
 
-      // A curve submenu is added only when the click lies within 15 pixels of a signal. This is
-      // the same value as DistanceActivateCurveContextMenu.
+      // A curve submenu is added only when the click lies within DistanceActivateCurveContextMenu
+      // pixels of a signal.
       ChartSignal chartSignal = PlotChartContainer.FindNearestSignal(point.X, point.Y, out double distance);
-      if ((chartSignal != null) && (distance < 15))
+      if ((chartSignal != null) && (distance < DistanceActivateCurveContextMenu))
       {
         if (chartSignal.ChartClient is Curve curve)
         {
-          ContextMenuStrip subCurve = curve.GetContextMenu(point);
+          ContextMenuStrip curveMenu = curve.GetContextMenu(point);
           ToolStripMenuItem itemCurveSettings = new ToolStripMenuItem(Properties.Resources.ContextMenu_Chart_Signal); 
-          cont.Items.Add(itemCurveSettings);
+          contextMenu.Items.Add(itemCurveSettings);
           // The items are copied to an array first because adding a ToolStripItem to another
-          // collection removes it from its old owner. Adding them while enumerating subCurve.Items
+          // collection removes it from its old owner. Adding them while enumerating curveMenu.Items
           // directly would change that collection during the loop.
-          ToolStripItem[] items = new ToolStripItem[subCurve.Items.Count];
-          subCurve.Items.CopyTo(items, 0);
+          ToolStripItem[] items = new ToolStripItem[curveMenu.Items.Count];
+          curveMenu.Items.CopyTo(items, 0);
           itemCurveSettings.DropDownItems.AddRange(items);
         }
       }
 
-      return cont;
+      return contextMenu;
     }
 
     /// <summary>
@@ -638,12 +638,12 @@ namespace torneTec.Visualization.Instruments.XYPlotter
 
     private void CurvesContextMenu_Click(object sender, EventArgs e)
     {
-      ConfigurationDialog cc = new ConfigurationDialog(Properties.Resources.NavigatorInfo_Curves)
+      ConfigurationDialog dialog = new ConfigurationDialog(Properties.Resources.NavigatorInfo_Curves)
       {
         Items = new CurvesConfigurationCollectionDescriptor(Curves),
         Caption = Properties.Resources.NavigatorInfo_Curves
       };
-      cc.ShowDialog();
+      dialog.ShowDialog();
     }
 
     private void CreateBaseLayout()

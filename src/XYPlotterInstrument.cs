@@ -1337,12 +1337,11 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                 // curve exists and one of them is active. Curve shortcuts then apply only while
                 // there is a curve to act on.
                 IKeyboardContext keyboardContext = base.KeyboardContext;
-                IKeyboardContext context2 = keyboardContext;
                 if ((this.ActiveXYPlot.Curves.Curves.Count > 0) && (this.ActiveXYPlot.Curves.ActiveCurve != null))
                 {
-                    context2 = new KeyboardContextImpl("XYPlotter", keyboardContext);
+                    keyboardContext = new KeyboardContextImpl("XYPlotter", keyboardContext);
                 }
-                return context2;
+                return keyboardContext;
             }
         }
 
@@ -1507,13 +1506,13 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         }
 
         // After a search result callback, curves whose X or Y variable belongs to the given
-        // variable manager are made active. Both variables must be set, or the casts fail.
+        // variable manager are made active. Both variables must be set, or reading their managers fails.
         public override void HandleSearchResultCallback(Guid variableManagerGuid)
         {
             base.HandleSearchResultCallback(variableManagerGuid);
             foreach (Curve curve in this.ActiveXYPlot.Curves)
             {
-                if ((((VariableManagerBase)curve.XVariable.VariableManager).Guid == variableManagerGuid) || (((VariableManagerBase)curve.YVariable.VariableManager).Guid == variableManagerGuid))
+                if ((curve.XVariable.VariableManager.Guid == variableManagerGuid) || (curve.YVariable.VariableManager.Guid == variableManagerGuid))
                 {
                     curve.Active = true;
                 }
@@ -1594,10 +1593,10 @@ namespace torneTec.Visualization.Instruments.XYPlotter
             ContextMenuStrip contextMenu = base.GetContextMenu(point);
             // If no chart element is under the point, the base menu is returned unchanged.
             // Otherwise the element's menu is merged into it.
-            ContextMenuStrip menu2 = this.ChartContainer.UserInputManager.SearchClientTopElement(point)?.GetContextMenu(point);
-            if (menu2 != null)
+            ContextMenuStrip elementMenu = this.ChartContainer.UserInputManager.SearchClientTopElement(point)?.GetContextMenu(point);
+            if (elementMenu != null)
             {
-                contextMenu = ContextMenuStripMerger.Merge(contextMenu, menu2, true);
+                contextMenu = ContextMenuStripMerger.Merge(contextMenu, elementMenu, true);
             }
 
             return contextMenu;
@@ -1720,9 +1719,9 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         }
 
         // When inactive, the inner area is filled with the disabled background and crossed with
-        // two diagonals. The diagonals run inside the border and bevel, inset by num. Each line is
+        // two diagonals. The diagonals run inside the border and bevel, by inset. Each line is
         // drawn twice, offset by one pixel in a second color, for an embossed look. For example,
-        // border width 2 and bevel 1 give num = 3.
+        // border width 2 and bevel 1 give inset = 3.
         protected override void Draw(PaintEventArgs e)
         {
             base.Draw(e);
@@ -1735,19 +1734,19 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                 }
                 // Inset for the diagonals, so they start inside the border and bevel rather than
                 // over them.
-                int num = this.InstrumentBorder.BevelWidth + this.InstrumentBorder.Width;
-                using (Pen pen = new Pen(base.ColorProvider.ForegroundDisabledLeftUpUnSelected, 1f))
+                int inset = this.InstrumentBorder.BevelWidth + this.InstrumentBorder.Width;
+                using (Pen leftUpPen = new Pen(base.ColorProvider.ForegroundDisabledLeftUpUnSelected, 1f))
                 {
-                    using (Pen pen2 = new Pen(base.ColorProvider.ForegroundDisabledRightDown, 1f))
+                    using (Pen rightDownPen = new Pen(base.ColorProvider.ForegroundDisabledRightDown, 1f))
                     {
                         e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                        e.Graphics.DrawLine(pen2, innerExtent.X + num, innerExtent.Y, innerExtent.Right - num, innerExtent.Bottom - num);
-                        e.Graphics.DrawLine(pen2, innerExtent.Right - num, innerExtent.Y, innerExtent.Left + num, innerExtent.Bottom - num);
+                        e.Graphics.DrawLine(rightDownPen, innerExtent.X + inset, innerExtent.Y, innerExtent.Right - inset, innerExtent.Bottom - inset);
+                        e.Graphics.DrawLine(rightDownPen, innerExtent.Right - inset, innerExtent.Y, innerExtent.Left + inset, innerExtent.Bottom - inset);
                         // The lighter top-left lines are drawn one pixel up and left of the darker
                         // ones.
                         innerExtent.Offset(-1, -1);
-                        e.Graphics.DrawLine(pen, innerExtent.X + num, innerExtent.Y, innerExtent.Right - num, innerExtent.Bottom - num);
-                        e.Graphics.DrawLine(pen, innerExtent.Right - num, innerExtent.Y, innerExtent.Left + num, innerExtent.Bottom - num);
+                        e.Graphics.DrawLine(leftUpPen, innerExtent.X + inset, innerExtent.Y, innerExtent.Right - inset, innerExtent.Bottom - inset);
+                        e.Graphics.DrawLine(leftUpPen, innerExtent.Right - inset, innerExtent.Y, innerExtent.Left + inset, innerExtent.Bottom - inset);
                     }
                 }
             }
@@ -1757,11 +1756,10 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         // other message goes to the base.
         protected override bool HandleCommandMessage(string message)
         {
-            bool showContextMenu = false;
-            string str = message;
-            if (str != null)
+            bool handled = false;
+            if (message != null)
             {
-                if (str == "Visualization.XyPlotter.RemoveCurve")
+                if (message == "Visualization.XyPlotter.RemoveCurve")
                 {
                     // Removal needs an active curve and the full feature set. If either is
                     // missing, the message falls through to the base handler instead of returning
@@ -1769,60 +1767,60 @@ namespace torneTec.Visualization.Instruments.XYPlotter
                     if ((this.ActiveXYPlot.Curves.ActiveCurve != null) && VisualizationFeatures.Full)
                     {
                         this.ActiveXYPlot.Curves.DeleteCurve(this.ActiveXYPlot.Curves.ActiveCurve);
-                        showContextMenu = true;
-                        return showContextMenu;
+                        handled = true;
+                        return handled;
                     }
                 }
-                if (str == "Visualization.XyPlotter.EnableCurve")
+                if (message == "Visualization.XyPlotter.EnableCurve")
                 {
                     if (this.ActiveXYPlot.Curves.ActiveCurve != null)
                     {
                         this.ActiveXYPlot.Curves.ActiveCurve.Enabled = !this.ActiveXYPlot.Curves.ActiveCurve.Enabled;
                     }
-                    showContextMenu = true;
-                    return showContextMenu;
+                    handled = true;
+                    return handled;
                 }
-                if (str == "Visualization.XyPlotter.ActivateNextCurve")
+                if (message == "Visualization.XyPlotter.ActivateNextCurve")
                 {
                     // Moving to the next or previous curve is left to the curve collection,
                     // including what happens at the ends or when there are no curves.
                     this.ActiveXYPlot.Curves.SetNextCurveActive();
-                    showContextMenu = true;
-                    return showContextMenu;
+                    handled = true;
+                    return handled;
                 }
-                if (str == "Visualization.XyPlotter.PreviousCurve")
+                if (message == "Visualization.XyPlotter.PreviousCurve")
                 {
                     this.ActiveXYPlot.Curves.SetPreviousCurveActive();
-                    showContextMenu = true;
-                    return showContextMenu;
+                    handled = true;
+                    return handled;
                 }
-                if (str == "Visualization.XyPlotter.EnableGrid")
+                if (message == "Visualization.XyPlotter.EnableGrid")
                 {
                     if (this.ActiveXYPlot.Grid != null)
                     {
                         this.ActiveXYPlot.Grid.Enabled = !this.ActiveXYPlot.Grid.Enabled;
                     }
-                    showContextMenu = true;
-                    return showContextMenu;
+                    handled = true;
+                    return handled;
                 }
-                if (str == "Visualization.XyPlotter.EnableCursor")
+                if (message == "Visualization.XyPlotter.EnableCursor")
                 {
                     if (this.ActiveXYPlot.DataCursor != null)
                     {
                         this.ActiveXYPlot.DataCursor.CursorEnabled = !this.ActiveXYPlot.DataCursor.CursorEnabled;
                     }
-                    showContextMenu = true;
-                    return showContextMenu;
+                    handled = true;
+                    return handled;
                 }
-                if (str == "Visualization.XyPlotter.Rescale")
+                if (message == "Visualization.XyPlotter.Rescale")
                 {
                     this.ActiveXYPlot.RescaleChart();
-                    showContextMenu = true;
-                    return showContextMenu;
+                    handled = true;
+                    return handled;
                 }
             }
-            showContextMenu = base.HandleCommandMessage(message);
-            return showContextMenu;
+            handled = base.HandleCommandMessage(message);
+            return handled;
         }
 
         // Each plot's color manager is told about the state change, not only the active plot's.
@@ -1923,14 +1921,14 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         // offset.
         protected override void OnWindowMessage(Message msg)
         {
-            if ((msg.Msg == 0x205L) || (msg.Msg == 0x204L))
+            if ((msg.Msg == 0x205) || (msg.Msg == 0x204))
             {
                 Point point = base.PointToClient(Control.MousePosition);
                 point.Offset(-base.Position.Location.X + base.ScrollOffset.X, -base.Position.Location.Y + base.ScrollOffset.Y);
                 // On button up the chart's own menu is shown for axes and curves. On button down
                 // the container's menu is suppressed for those elements, so only one menu appears.
                 // MenuStrip_Closed turns the container menu back on.
-                if (msg.Msg == 0x205L)
+                if (msg.Msg == 0x205)
                 {
                     this.ShowInternalContextMenu(point);
                 }
@@ -2175,38 +2173,37 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         private Bitmap XChartResourceCallBack(ref string resourceIdentifier)
         {
             Bitmap bitmap = null;
-            string str = resourceIdentifier;
-            if (str != null)
+            if (resourceIdentifier != null)
             {
-                if (str == "XYPlotter.Properties.Resources.caution")
+                if (resourceIdentifier == "XYPlotter.Properties.Resources.caution")
                 {
                     return Resources.caution;
                 }
-                if (str == "XYPlotter.Properties.Resources.XYSymbolEmpty")
+                if (resourceIdentifier == "XYPlotter.Properties.Resources.XYSymbolEmpty")
                 {
                     return Resources.XYSymbolEmpty;
                 }
-                if (str == "XYPlotter.Properties.Resources.XYSymbolYNotDefined")
+                if (resourceIdentifier == "XYPlotter.Properties.Resources.XYSymbolYNotDefined")
                 {
                     return Resources.XYSymbolYNotDefined;
                 }
-                if (str == "XYPlotter.Properties.Resources.XYSymbolXNotDefined")
+                if (resourceIdentifier == "XYPlotter.Properties.Resources.XYSymbolXNotDefined")
                 {
                     return Resources.XYSymbolXNotDefined;
                 }
-                if (str == "XYPlotter.Properties.Resources.XYSymbolAllDefined")
+                if (resourceIdentifier == "XYPlotter.Properties.Resources.XYSymbolAllDefined")
                 {
                     return Resources.XYSymbolAllDefined;
                 }
-                if (str == "XYPlotter.Properties.Resources.XYSymbolAllDefinedDeaktive")
+                if (resourceIdentifier == "XYPlotter.Properties.Resources.XYSymbolAllDefinedDeaktive")
                 {
                     return Resources.XYSymbolAllDefinedDeaktive;
                 }
-                if (str == "XYPlotter.Properties.Resources.Log")
+                if (resourceIdentifier == "XYPlotter.Properties.Resources.Log")
                 {
                     return Resources.Log;
                 }
-                if (str == "XYPlotter.Properties.Resources.TimeCursorIcon")
+                if (resourceIdentifier == "XYPlotter.Properties.Resources.TimeCursorIcon")
                 {
                     return Resources.TimeCursorIcon;
                 }
