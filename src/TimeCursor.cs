@@ -33,7 +33,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
         /// </summary>
         private int cursorWidth = 24;
         private TextElement textElement;
-        private double time = new double();
+        private double time;
         private TimeCursorAxisElement timeCursorElement;
         private bool showTimeInfo = true;
         private bool visible = true;

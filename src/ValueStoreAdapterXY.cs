@@ -1362,7 +1362,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
 
                     //for new system with ring buffer and buffer at begin with (erased data!)
                     loopCounter++;
-                    if (loopCounter >= 10 && loopCounter != 10 && loopCounter >= bufferSize)
+                    if (loopCounter > 10 && loopCounter >= bufferSize)
                     {
                         searchInfo.BufferIndex = 0;
                     }
@@ -1397,7 +1397,7 @@ namespace torneTec.Visualization.Instruments.XYPlotter
 
                     //for new system with ring buffer and buffer at begin with (erased data!)
                     loopCounter++;
-                    if (loopCounter >= 10 && loopCounter != 10 && loopCounter >= bufferSize)
+                    if (loopCounter > 10 && loopCounter >= bufferSize)
                     {
                         searchInfo.BufferIndex = 0;
                     }
